@@ -185,7 +185,7 @@ public class Ghost : bcCharacter
 	}
 
 	public static void Save(int time, string playerName, int charIdx, List<GhostInput> inputArray,
-		                    string trackName, string postFix)
+		                    string trackName, string postFix = "")
 	{
 		GhostHeader header;
 		header.ghostVersion = kGhostVersion;

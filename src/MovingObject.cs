@@ -110,10 +110,10 @@ public class MovingObject : bcTriggerable
 		if (ghostIdx == -1) {
 
 			// hide if replay is active and we have a special replay ghost
-			SetVisibilityMode(game.isReplay && HasReplayGhostObject() ? VisibilityMode.NONE : VisibilityMode.BLUE_40);
+			SetVisibilityMode(game.isReplay && HasReplayGhostObject() ? VisibilityMode.HIDDEN : VisibilityMode.NORMAL);
 		} else {
 			// Ghost copies show only when their index is the replayed ghost.
-			SetVisibilityMode(game.IsReplayGhost(ghostIdx) ? VisibilityMode.BLUE_40 : VisibilityMode.NONE);
+			SetVisibilityMode(game.IsReplayGhost(ghostIdx) ? VisibilityMode.NORMAL : VisibilityMode.HIDDEN);
 		}
 	}
 	

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 public class OnlineDB : MonoBehaviour {
 	public const string animalType = "MonkeyBanana";
 	public const int myNum = 5;
+	public const string kAppId = "rk83fJq1";
 	private const string serverURL = "http://www.ghostserver.example/binturong/server.php?action=";
 	public delegate void ParseProps(string[] props, int userData, string userData2, bool success);
 	public bool doLogging = false;

@@ -310,6 +310,7 @@ public class Store : MonoBehaviour {
 	}
 
 	public void RestorePurchases() {
+		IAP.restoreTransactions(OnRestorePurchaseComplete, OnRestoreCallComplete);
 	}
 
 	private void OnRestorePurchaseComplete(string productId) {

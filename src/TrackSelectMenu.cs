@@ -309,8 +309,8 @@ public class TrackSelectMenu : MonoBehaviour {
                 border.color = i == selectedTrack ? Color.white : unselectedTrackColor;
                 medal.color = i == selectedTrack ? Color.white : unselectedTrackColor;
 
-                Text trackName = trackBtn.transform.FindChild("Text-TrackName").GetComponentInChildren<Text>();
-                trackName.color = i == selectedTrack ? Color.white : unselectedTrackColor;
+                Text trackNameText = trackBtn.transform.FindChild("Text-TrackName").GetComponentInChildren<Text>();
+                trackNameText.color = i == selectedTrack ? Color.white : unselectedTrackColor;
             }
 
             // 5. Load Info Text

@@ -124,7 +124,7 @@ public class Tutorial : MonoBehaviour {
 		// differ freely.
 		if (Application.platform == RuntimePlatform.IPhonePlayer ||
 			Application.platform == RuntimePlatform.Android) {
-			if (options.controls == GameOptions.ControlScheme.SWIPE_UP_DOWN_AND_TAP)
+			if (options.controls == GameOptions.ControlScheme.TAP_ROLL_JUMP)
 			{
 				currentMessage = currentMessage.Replace("[DOWN]", "LEFT TAP");
 				currentMessage = currentMessage.Replace("[UP]", "RIGHT TAP");

@@ -781,7 +781,7 @@ public class bcGame : MonoBehaviour {
 				// Save highscores
 				menu.gameTimeShown = Time.time;
 				menu.newMedal = false;
-				achievements.ShowNewToasts();
+				achievements.ShowNewToasts(false);
 				AwardedMedals previousMedal = highscores.GetMedalOnTrack(levelMgr.worldIndex, levelMgr.trackIndex);
 				bool playedNewRecord = highscores.AddScore(options.playerName, finishTimeMs, levelMgr.worldIndex, levelMgr.trackIndex, Ghost.ConvertToAsciiString(player.recordedGhostInput, (CharacterType)player.GetCharType()));
 				if(playedNewRecord) {

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+static class MainMenuScene
+{
+	public static void Build()
+	{
+	}
+}

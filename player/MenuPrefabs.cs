@@ -1,0 +1,8 @@
+using UnityEngine;
+
+static partial class Prefabs
+{
+	static void RegisterMenuItems()
+	{
+	}
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+static partial class Prefabs
+{
+	static void RegisterCharacters()
+	{
+	}
+
+	static void RegisterRaceItems()
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+static class TrackScene
+{
+	public static void Build(int world, int track)
+	{
+	}
+}

@@ -1,0 +1,6 @@
+public enum InputType {
+	NONE = 0,
+	JUMP,
+	JUMP_RELEASE,
+	ROLL,
+}

@@ -1,0 +1,6 @@
+public enum RaceStage {
+	COUNTDOWN,
+	IN_PROGRESS,
+	FINISHED,
+	FAILED,
+}

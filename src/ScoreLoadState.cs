@@ -1,0 +1,6 @@
+public enum ScoreLoadState {
+	UNLOADED = 0,
+	IN_PROGRESS,
+	READY,
+	FAILED,
+}

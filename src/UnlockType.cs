@@ -1,0 +1,4 @@
+public enum UnlockType {
+	NONE = 0,
+	FACEBOOK_CONNECT,
+}

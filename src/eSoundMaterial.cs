@@ -1,0 +1,3 @@
+public enum eSoundMaterial {
+	DEFAULT = 0,
+}

@@ -1,0 +1,22 @@
+// Part of the plain stand-in of the Unity engine.
+
+namespace UnityEngine
+{
+    public struct Bounds
+    {
+        public Vector3 center;
+        public Vector3 extents;
+
+        public Bounds(Vector3 center, Vector3 size)
+        {
+            this.center = center;
+            extents = size * 0.5f;
+        }
+
+        public Vector3 size
+        {
+            get { return extents * 2f; }
+            set { extents = value * 0.5f; }
+        }
+    }
+}
