@@ -3,12 +3,18 @@
 using System;
 using System.Globalization;
 using System.IO;
+using ScoreServerStandIn;
 using UnityEngine;
 
 public static class Host
 {
 	public static void Start(string dataPath, RuntimePlatform platform)
 	{
+		// The score-server stand-in runs once per process (again if a test stopped it, on the same
+		// port). The game's fixed server URL reaches it through the standard proxy setting, which
+		// HttpClient reads at the first request.
+		int port = ScoreServer.Start();
+		Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
 		EngineHost.Reset(dataPath, platform);
 		EngineHost.RegisterScene("Loader", LoaderScene.Build);
 		EngineHost.RegisterScene("MainMenu", MainMenuScene.Build);

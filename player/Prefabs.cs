@@ -21,9 +21,9 @@ static partial class Prefabs
 		root.Add<TrackInfo>(info =>
 		{
 			info.trackNamesW1 = new[] { "First Steps", "Rolling Hills", "Log Jump", "Treetops", "Riverside", "Canopy Run", "Valley Finale" };
-			info.trackNamesW2 = new[] { "Dusty Trail", "Mesa Hop", "Canyon Drop", "Sandstone", "Dune Dash", "Cliffside", "Sunset Run" };
-			info.trackNamesW3 = new[] { "Frost Start", "Ice Bridge", "Snowdrift", "Glacier", "Peak Climb", "Avalanche", "Summit" };
-			info.worldNames = new[] { "Race Valley", "Red Canyon", "Snow Peaks" };
+			info.trackNamesW2 = new[] { "Vine Trail", "Temple Steps", "Canopy Drop", "Old Stones", "Root Run", "Waterfall", "Lost Gate" };
+			info.trackNamesW3 = new[] { "Black Sand", "Ash Bridge", "Lava Flow", "Smoke Hill", "Crater Run", "Fire Falls", "Summit" };
+			info.worldNames = new[] { "Race Valley", "Jungle Ruins", "Volcano Island" };
 		});
 		root.Add<OnlineDB>();
 		root.Add<GameCenter>();

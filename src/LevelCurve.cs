@@ -125,6 +125,10 @@ public class LevelCurve : bcGameObject
 		SetFromChildren(false);
 		
 		CreateMeshComponent();
+		if (line.show)
+		{
+			CreateLineComponent();
+		}
 	}
 
 	void	Start()

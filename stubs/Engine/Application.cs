@@ -26,16 +26,21 @@ namespace UnityEngine
 		public static int targetFrameRate { get; set; } = -1;
 		internal static bool quitRequested;
 
+		// Frames a background load takes to read the scene, while the current scene keeps running.
+		internal const int asyncLoadFrames = 30;
+
 		public static void LoadLevel(string name)
 		{
 			Scenes.pendingLoad = name;
 			Scenes.pendingLoadOp = null;
+			Scenes.pendingLoadFrames = 0;
 		}
 
 		public static AsyncOperation LoadLevelAsync(string name)
 		{
 			LoadLevel(name);
 			Scenes.pendingLoadOp = new AsyncOperation();
+			Scenes.pendingLoadFrames = asyncLoadFrames;
 			return Scenes.pendingLoadOp;
 		}
 

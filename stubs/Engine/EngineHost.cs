@@ -115,7 +115,7 @@ namespace UnityEngine
 				entry.Value();
 			}
 			Scenes.RunDestroys();
-			if (Scenes.pendingLoad != null)
+			if (Scenes.pendingLoad != null && Scenes.pendingLoadFrames-- <= 0)
 			{
 				string name = Scenes.pendingLoad;
 				AsyncOperation op = Scenes.pendingLoadOp;
@@ -198,17 +198,32 @@ namespace UnityEngine
 			inputs.Add(new KeyValuePair<int, Action>(frame + framesFromNow, apply));
 		}
 
+		// By name, or by a path of names ("Ghost1/Active") that ends at the object, for objects that
+		// share a name.
 		private static T FindActive<T>(string name) where T : Component
 		{
 			foreach (Object o in Scenes.FindLive(typeof(T)))
 			{
 				T c = (T)o;
-				if (c.gameObject.name == name && (!(c is Behaviour b) || b.enabled))
+				if (PathMatches(c.transform, name) && (!(c is Behaviour b) || b.enabled))
 				{
 					return c;
 				}
 			}
 			return null;
+		}
+
+		private static bool PathMatches(Transform t, string path)
+		{
+			string[] names = path.Split('/');
+			for (int i = names.Length - 1; i >= 0; i--, t = t.parent)
+			{
+				if (t == null || t.gameObject.name != names[i])
+				{
+					return false;
+				}
+			}
+			return true;
 		}
 
 		// A click on the active, interactable button, toggle or slider of that name, as the UI
@@ -274,7 +289,8 @@ namespace UnityEngine
 			return false;
 		}
 
-		// The scene name, then every active text on screen, one a line, in hierarchy order.
+		// The scene name, then every active text on screen (texts, input fields' text, text meshes),
+		// one a line, in hierarchy order.
 		public static string Show()
 		{
 			StringBuilder sb = new StringBuilder();
@@ -299,6 +315,11 @@ namespace UnityEngine
 			if (text != null && text.enabled && !string.IsNullOrEmpty(text.text))
 			{
 				sb.AppendLine(t.gameObject.name + ": " + text.text.Replace("\n", " | "));
+			}
+			InputField field = t.GetComponent<InputField>();
+			if (field != null && field.enabled && !string.IsNullOrEmpty(field.text))
+			{
+				sb.AppendLine(t.gameObject.name + ": " + field.text);
 			}
 			TextMesh mesh = t.GetComponent<TextMesh>();
 			if (mesh != null && !string.IsNullOrEmpty(mesh.text))

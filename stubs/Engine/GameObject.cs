@@ -133,6 +133,11 @@ namespace UnityEngine
 				ownTransform = rect;
 				return rect;
 			}
+			if (type == typeof(TextMesh) && GetComponent<MeshRenderer>() == null)
+			{
+				// As in Unity, a text mesh brings the mesh renderer it needs.
+				AddComponent(typeof(MeshRenderer));
+			}
 			Component c = (Component)Activator.CreateInstance(type);
 			c.Attach(this);
 			components.Add(c);

@@ -1,5 +1,7 @@
 // Plain stand-in of the Unity engine: WWW sends a real HTTP request (a form as a urlencoded POST
-// body) and reports isDone, error and text once the answer is in.
+// body) and reports isDone, error and text once the answer is in. The host steps frames faster
+// than real time, so a frame that asks isDone waits for the answer (up to a few seconds) as if the
+// frame had taken that long: an answer is in on the first frame that looks.
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -37,9 +39,9 @@ namespace UnityEngine
 			try
 			{
 				HttpResponseMessage response = form == null
-					? await client.GetAsync(url)
-					: await client.PostAsync(url, new FormUrlEncodedContent(form.fields));
-				string body = await response.Content.ReadAsStringAsync();
+					? await client.GetAsync(url).ConfigureAwait(false)
+					: await client.PostAsync(url, new FormUrlEncodedContent(form.fields)).ConfigureAwait(false);
+				string body = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 				if (!response.IsSuccessStatusCode)
 				{
 					failure = (int)response.StatusCode + " " + response.ReasonPhrase;
@@ -55,7 +57,14 @@ namespace UnityEngine
 
 		public bool isDone
 		{
-			get { return request.IsCompleted; }
+			get
+			{
+				if (!request.IsCompleted)
+				{
+					request.Wait(System.TimeSpan.FromSeconds(5));
+				}
+				return request.IsCompleted;
+			}
 		}
 
 		public string error
