@@ -75,7 +75,9 @@ static class TrackScene
 		menus.StandBtn = Kit.Blank("StandBtn");
 
 		// Racing: the timer, the controls, pause and restart. InGameMenus hit-tests the controls,
-		// pause and restart on screen, so they sit apart in the four corners.
+		// pause and restart on screen, so they sit apart in the four corners: on a 1136 x 640
+		// screen, left control (118, 120), right control (1018, 120), pause (1088, 580), restart
+		// (48, 580).
 		Transform panel = Kit.Ui("GamePanel", canvas, 0, 0, Screen.width, Screen.height).transform;
 		menus.gamePanelObj = panel.gameObject;
 		Kit.Label(panel, "TimeTextShadow", "", 2, 278);
