@@ -56,9 +56,10 @@ public class GameCenter : MonoBehaviour {
 	public void UnlockAchievement(string achievementId) {
 		if (Social.localUser.authenticated && !IsAchievementCompleted(achievementId)) {
 			Social.ReportProgress (achievementId, 100.0f, result => {
-				if (result)
+				if (result) {
+					UnlockLocalAchievement (achievementId);
 					Debug.Log ("Successfully reported achievement progress " + achievementId);
-				else
+				} else
 					Debug.Log ("Failed to report achievement" + achievementId);
 			});
 		}

@@ -8,7 +8,7 @@ public class MenuTests
 {
 	// A fresh start, as a new process would have it: the menus' static state back at its start
 	// values and the service stand-ins signed out and unpaid.
-	static void StartFresh()
+	internal static void StartFresh()
 	{
 		MainMenu.menu = MainMenu.MenuName.MAIN;
 		MainMenu.previousMenu = MainMenu.MenuName.MAIN;
@@ -180,7 +180,7 @@ public class MenuTests
 		Assert.Equal(GameOptions.ControlScheme.TAP_ROLL_JUMP, options.controls);
 		Assert.Equal(1f, options.soundVolume);
 		Assert.False(options.showDebugInfo);
-		Assert.False(PlayerPrefs.HasKey("controls"));
+		Assert.Equal(-1, PlayerPrefs.GetInt("controls", -1));
 	}
 
 	[Fact]

@@ -44,9 +44,11 @@ namespace UnityEngine
 		}
 	}
 
-	// A blank sprite: what the host gives where the game had art.
+	// A blank sprite, on a blank texture of its own: what the host gives where the game had art.
 	public class Sprite : Object
 	{
+		internal readonly Texture texture = new Texture(32, 32);
+
 		internal Sprite(string name)
 		{
 			this.name = name;

@@ -2,6 +2,9 @@
 // port (prefix http://+:PORT/), its data in memory for the life of the process. It answers the
 // actions the game sends: the `action` query parameter, the form fields in the urlencoded POST
 // body. The host sends the game's fixed URL here through the standard http_proxy setting.
+// With the setting SCORE_SERVER_DATA (a folder), it also keeps its data in scores.json there: read
+// back at start and written after each request, so runs of the host one after another (one device
+// each, see DEVICE_ID) share one server.
 //
 // API, for the host and tests only (namespace ScoreServerStandIn):
 //   ScoreServer.Start()  starts it and returns its port; again after Stop, on the same port.
@@ -34,6 +37,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 using System.Threading;
 using System.Web;
 
@@ -69,9 +74,16 @@ namespace ScoreServerStandIn
 			public long order;
 		}
 
+		private class Saved
+		{
+			public Dictionary<string, Player> players;
+			public Dictionary<int, List<Entry>> boards;
+		}
+
 		private static readonly object gate = new object();
-		private static readonly Dictionary<string, Player> players = new Dictionary<string, Player>();
-		private static readonly Dictionary<int, List<Entry>> boards = new Dictionary<int, List<Entry>>();
+		private static readonly JsonSerializerOptions saveOptions = new JsonSerializerOptions { IncludeFields = true, ReferenceHandler = ReferenceHandler.Preserve };
+		private static Dictionary<string, Player> players = new Dictionary<string, Player>();
+		private static Dictionary<int, List<Entry>> boards = new Dictionary<int, List<Entry>>();
 		private static int nextId = 1;
 		private static long nextOrder;
 		private static HttpListener listener;
@@ -92,6 +104,7 @@ namespace ScoreServerStandIn
 					port = ((IPEndPoint)probe.LocalEndpoint).Port;
 					probe.Stop();
 				}
+				Load();
 				// "+" takes any Host header: the proxied requests carry the game's own host name (a
 				// 127.0.0.1 prefix would answer them 404). On Linux it needs no root.
 				HttpListener running = new HttpListener();
@@ -139,6 +152,7 @@ namespace ScoreServerStandIn
 					lock (gate)
 					{
 						reply = Answer(context.Request.QueryString["action"], HttpUtility.ParseQueryString(body));
+						Save();
 					}
 					byte[] bytes = Encoding.UTF8.GetBytes(reply);
 					context.Response.ContentType = "text/plain; charset=utf-8";
@@ -333,6 +347,42 @@ namespace ScoreServerStandIn
 				}
 			}
 			return reply.ToString();
+		}
+
+		private static string SaveFile()
+		{
+			string folder = Environment.GetEnvironmentVariable("SCORE_SERVER_DATA");
+			return string.IsNullOrEmpty(folder) ? null : Path.Combine(folder, "scores.json");
+		}
+
+		private static void Load()
+		{
+			string file = SaveFile();
+			if (file == null || !File.Exists(file))
+			{
+				return;
+			}
+			Saved saved = JsonSerializer.Deserialize<Saved>(File.ReadAllText(file), saveOptions);
+			players = saved.players;
+			boards = saved.boards;
+			foreach (Player player in players.Values)
+			{
+				nextId = Math.Max(nextId, player.id + 1);
+			}
+			foreach (List<Entry> board in boards.Values)
+			{
+				board.ForEach(e => nextOrder = Math.Max(nextOrder, e.order + 1));
+			}
+		}
+
+		private static void Save()
+		{
+			string file = SaveFile();
+			if (file != null)
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(file));
+				File.WriteAllText(file, JsonSerializer.Serialize(new Saved { players = players, boards = boards }, saveOptions));
+			}
 		}
 
 		private static Player PlayerOf(string device)
