@@ -11,6 +11,7 @@ using System.Text.RegularExpressions;
 using GoogleMobileAds.Api;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 public class ExtrasTests
 {
@@ -19,16 +20,6 @@ public class ExtrasTests
 
 	// The music at full on the course: clip volume 0.5, music option 0.6, the game's cap 0.7.
 	const float FullMusic = 0.5f * 0.6f * 0.7f;
-
-	static bcGame Game
-	{
-		get { return Play.Find<bcGame>(); }
-	}
-
-	static PlayerControl Runner
-	{
-		get { return Game.GetPlayer(); }
-	}
 
 	static AudioSource Music
 	{
@@ -52,23 +43,7 @@ public class ExtrasTests
 	static void Load(string track, RuntimePlatform platform = RuntimePlatform.LinuxPlayer)
 	{
 		Start(platform);
-		Play.Do("wait 1");
-		EngineHost.LoadScene(track);
-		EngineHost.Step();
-	}
-
-	static void StepUntil(Func<bool> done)
-	{
-		for (int i = 0; i < 60 * 60 && !done(); i++)
-		{
-			EngineHost.Step();
-		}
-		Assert.True(done());
-	}
-
-	static void RunTo(float x)
-	{
-		StepUntil(() => Runner.GetCenterPos().x >= x);
+		EnterTrack(track);
 	}
 
 	// A click on a track card in track select, then the frames until that track is loaded.

@@ -31,4 +31,44 @@ public static class Play
 	{
 		return UnityEngine.Object.FindObjectOfType(typeof(T)) as T;
 	}
+
+	public static bcGame Game
+	{
+		get { return Find<bcGame>(); }
+	}
+
+	public static PlayerControl Runner
+	{
+		get { return Game.GetPlayer(); }
+	}
+
+	// Past the loader, then straight into a track.
+	public static void EnterTrack(string track)
+	{
+		Do("wait 1");
+		EngineHost.LoadScene(track);
+		EngineHost.Step();
+	}
+
+	public static void Steps(int frames)
+	{
+		for (int i = 0; i < frames; i++)
+		{
+			EngineHost.Step();
+		}
+	}
+
+	public static void StepUntil(Func<bool> done)
+	{
+		for (int i = 0; i < 60 * 60 && !done(); i++)
+		{
+			EngineHost.Step();
+		}
+		Assert.True(done());
+	}
+
+	public static void RunTo(float x)
+	{
+		StepUntil(() => Runner.GetCenterPos().x >= x);
+	}
 }

@@ -6,6 +6,7 @@ using System;
 using System.IO;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 public class RaceTests
 {
@@ -13,45 +14,11 @@ public class RaceTests
 	const float PitStartX = 18f;
 	const float FinishX = 48f;
 
-	static bcGame Game
-	{
-		get { return Play.Find<bcGame>(); }
-	}
-
-	static PlayerControl Runner
-	{
-		get { return Game.GetPlayer(); }
-	}
-
 	// A fresh start, then straight into a track.
 	static void Load(string track, RuntimePlatform platform = RuntimePlatform.LinuxPlayer)
 	{
 		Play.Start(platform);
-		Play.Do("wait 1");
-		EngineHost.LoadScene(track);
-		EngineHost.Step();
-	}
-
-	static void StepUntil(Func<bool> done)
-	{
-		for (int i = 0; i < 60 * 60 && !done(); i++)
-		{
-			EngineHost.Step();
-		}
-		Assert.True(done());
-	}
-
-	static void RunTo(float x)
-	{
-		StepUntil(() => Runner.GetCenterPos().x >= x);
-	}
-
-	static void Steps(int frames)
-	{
-		for (int i = 0; i < frames; i++)
-		{
-			EngineHost.Step();
-		}
+		EnterTrack(track);
 	}
 
 	// The input of a plain run: a jump at the pit.
