@@ -65,20 +65,6 @@ namespace UnityEngine
 			Scenes.LoadScene(name, builder);
 		}
 
-		// Builds objects outside any scene load as one batch: Awake and OnEnable run after it.
-		public static void Build(Action builder)
-		{
-			Scenes.BeginBatch();
-			try
-			{
-				builder();
-			}
-			finally
-			{
-				Scenes.EndBatch();
-			}
-		}
-
 		internal static void Later(float seconds, Action action)
 		{
 			later.Add(new KeyValuePair<float, Action>(Time.time + seconds, action));

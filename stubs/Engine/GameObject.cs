@@ -9,7 +9,6 @@ namespace UnityEngine
 		internal readonly List<Component> components = new List<Component>();
 		internal bool isAsset;
 		internal bool keepOnLoad;
-		internal long order;
 		private bool active = true;
 		private Transform ownTransform;
 
@@ -24,7 +23,6 @@ namespace UnityEngine
 		{
 			this.name = name;
 			isAsset = Scenes.buildingAsset;
-			order = Scenes.NextOrder();
 			ownTransform = (Transform)AddComponent(typeof(Transform));
 			Scenes.Register(this);
 		}

@@ -38,9 +38,7 @@ namespace UnityEngine
 		{
 			try
 			{
-				HttpResponseMessage response = form == null
-					? await client.GetAsync(url).ConfigureAwait(false)
-					: await client.PostAsync(url, new FormUrlEncodedContent(form.fields)).ConfigureAwait(false);
+				HttpResponseMessage response = await client.PostAsync(url, new FormUrlEncodedContent(form.fields)).ConfigureAwait(false);
 				string body = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 				if (!response.IsSuccessStatusCode)
 				{
