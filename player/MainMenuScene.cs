@@ -1,8 +1,8 @@
 // The MainMenu scene: the camera, the event system, Facebook, the character types for the
-// preview, and one canvas with the world cards and every menu (track select, character, profile,
-// achievements, options, store, credits, name entry) and dialog, each button, toggle and slider
-// bound to the menu methods as the scene binds them. Menus other than the main one are stored
-// hidden; MainMenu shows the one it is on.
+// preview, the level's properties with the menu music, and one canvas with the world cards and
+// every menu (track select, character, profile, achievements, options, store, credits, name entry)
+// and dialog, each button, toggle and slider bound to the menu methods as the scene binds them.
+// Menus other than the main one are stored hidden; MainMenu shows the one it is on.
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -10,6 +10,8 @@ using UnityEngine.UI;
 
 static class MainMenuScene
 {
+	static readonly AudioClip menuMusic = Kit.Clip("Menu Music", 60f);
+
 	public static void Build()
 	{
 		GameObject cameraObj = Kit.Obj("Main Camera", null, new Vector3(0, 0, -10));
@@ -19,6 +21,11 @@ static class MainMenuScene
 		Kit.Obj("Facebook").Add<bcFaceBook>();
 		// The character types, which the character screen's preview takes its looks from.
 		Prefabs.CharacterTypes();
+		Kit.Obj("Level").Add<LevelProperties>(props =>
+		{
+			props.menuLevel = true;
+			props.Music = menuMusic;
+		});
 
 		MainMenu main = Kit.Obj("MainMenu").Add<MainMenu>();
 		GameObject canvasObj = Kit.Canvas("Canvas");

@@ -15,6 +15,9 @@ static class TrackScene
 	public const float PitStartX = 18f;
 	public const float PitEndX = 20.5f;
 
+	// One music clip asset per world, which the tracks of that world share.
+	static readonly AudioClip[] music = { Kit.Clip("Music W1", 60f), Kit.Clip("Music W2", 60f), Kit.Clip("Music W3", 60f) };
+
 	public static void Build(int world, int track)
 	{
 		GameObject cam = Kit.Obj("Main Camera", null, new Vector3(0f, 0f, -10f));
@@ -44,7 +47,7 @@ static class TrackScene
 		GameObject level = Kit.Obj("Level");
 		level.Add<LevelProperties>(props =>
 		{
-			props.Music = Kit.Clip("Music W" + world, 60f);
+			props.Music = music[world - 1];
 			props.showDropShadow = true;
 			// A run that only jumps the pit takes about 9.1 s, one that rolls after the boost 8.2 s,
 			// and one that rolls into the boost 8.1 s.
@@ -202,6 +205,9 @@ static class TrackScene
 			new Vector3(PitEndX, 0f, 0f), new Vector3(26f, 0f, 0f), new Vector3(29f, -1f, -0.4f), new Vector3(32f, -2f, 0f),
 			new Vector3(36f, -2f, 0f));
 		floor.curveMesh.showMesh = true;
+		// A static curve's mesh is made in the editor ("Generate Mesh") and saved with the scene.
+		floor.SetFromChildren(false);
+		floor.GenerateMesh();
 
 		Trigger(Kit.Obj("Coin", null, new Vector3(5f, 0.6f, 0f)).Add<Pickup>(), t => t.circleRadius = 0.5f);
 		Trigger(Kit.Obj("Speed Boost", null, new Vector3(24f, 0.5f, 0f)).Add<SpeedBoost>(), null).gameObject.Add<Animator>();

@@ -195,6 +195,8 @@ public class ExtrasTests
 	{
 		Start();
 		Play.Do("wait 1", "click WorldBtn1", "wait 0.5");
+		Assert.Equal("Menu Music", Music.clip.name);
+		Assert.True(Music.isPlaying);
 		StartTrack(2);
 		Assert.Equal("Music W1", Music.clip.name);
 		Assert.True(Music.isPlaying);
@@ -221,6 +223,11 @@ public class ExtrasTests
 		StepUntil(() => Game.IsRaceStage(RaceStage.FINISHED));
 		Play.Do("wait 0.5");
 		Near(FullMusic / 0.6f / 2f, Music.volume);
+
+		// Home again: the menu's music, no longer ducked.
+		Play.Do("click EndHomeBtn", "wait 3");
+		Assert.Equal("Menu Music", Music.clip.name);
+		Near(FullMusic / 0.6f, Music.volume);
 	}
 
 	[Fact]

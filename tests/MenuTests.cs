@@ -184,7 +184,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void StoreAnswersUnpaidUnlocksTheFreeItemAndFindsNothingToRestore()
+	public void StoreAnswersUnpaidUnlocksTheFreeItemAndFailsTheRestoreCall()
 	{
 		StartFresh();
 		string screen = Play.Do("wait 1", "click StoreBtn", "show");

@@ -92,7 +92,7 @@ public class OnlineTests
 		Assert.Contains("RivalName0: Bob", Play.Do("show"));
 		Play.Do("click DialogCloseBtn", "click Back", "wait 1", "click WorldBtn1", "wait 0.5", "type NameInput Ann", "click NameOkBtn");
 		string select = Play.Do("wait 0.5", "set TrackScroll 0.8333", "show");
-		Assert.Contains("Name: Bob\nTime: 8.079 | \nReplay0: Replay", select);
+		Assert.Contains("Name: Bob\nTime: 8.079 | \nActive: on\nReplay0: Replay", select);
 		RivalSys rivals = Play.Find<RivalSys>();
 		int bobId = bcUtil.IdFromRivalCode(bobCode);
 		Play.Do("click Ghost0/Active");

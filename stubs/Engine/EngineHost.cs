@@ -2,6 +2,7 @@
 // and prefabs, loads the first scene, steps frames, feeds input and reads the screen as text.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -219,22 +220,35 @@ namespace UnityEngine
 			Button button = FindActive<Button>(name);
 			if (button != null && button.interactable)
 			{
-				button.onClick.Invoke();
+				Deliver(() => button.onClick.Invoke());
 				return true;
 			}
 			Toggle toggle = FindActive<Toggle>(name);
 			if (toggle != null && toggle.interactable)
 			{
-				toggle.isOn = !toggle.isOn;
+				Deliver(() => toggle.isOn = !toggle.isOn);
 				return true;
 			}
 			Slider slider = FindActive<Slider>(name);
 			if (slider != null && slider.interactable)
 			{
-				slider.onValueChanged.Invoke(slider.value);
+				Deliver(() => slider.onValueChanged.Invoke(slider.value));
 				return true;
 			}
 			return false;
+		}
+
+		// As the event system does, an exception in a listener is logged and the program goes on.
+		private static void Deliver(Action send)
+		{
+			try
+			{
+				send();
+			}
+			catch (Exception e)
+			{
+				Debug.LogException(e);
+			}
 		}
 
 		// Text typed into the named input field, or into the open on-screen keyboard, which then
@@ -263,7 +277,7 @@ namespace UnityEngine
 			Slider slider = FindActive<Slider>(name);
 			if (slider != null)
 			{
-				slider.value = value;
+				Deliver(() => slider.value = value);
 				return true;
 			}
 			ScrollRect scroll = FindActive<ScrollRect>(name);
@@ -275,8 +289,8 @@ namespace UnityEngine
 			return false;
 		}
 
-		// The scene name, then every active text on screen (texts, input fields' text, text meshes),
-		// one a line, in hierarchy order.
+		// The scene name, then every active text on screen (texts, input fields' text, rendered text
+		// meshes) and every active toggle's state and slider's value, one a line, in hierarchy order.
 		public static string Show()
 		{
 			StringBuilder sb = new StringBuilder();
@@ -308,9 +322,20 @@ namespace UnityEngine
 				sb.AppendLine(t.gameObject.name + ": " + field.text);
 			}
 			TextMesh mesh = t.GetComponent<TextMesh>();
-			if (mesh != null && !string.IsNullOrEmpty(mesh.text))
+			MeshRenderer meshRenderer = t.GetComponent<MeshRenderer>();
+			if (mesh != null && !string.IsNullOrEmpty(mesh.text) && (meshRenderer == null || meshRenderer.enabled))
 			{
 				sb.AppendLine(t.gameObject.name + ": " + mesh.text.Replace("\n", " | "));
+			}
+			Toggle toggle = t.GetComponent<Toggle>();
+			if (toggle != null && toggle.enabled)
+			{
+				sb.AppendLine(t.gameObject.name + ": " + (toggle.isOn ? "on" : "off"));
+			}
+			Slider slider = t.GetComponent<Slider>();
+			if (slider != null && slider.enabled)
+			{
+				sb.AppendLine(t.gameObject.name + ": " + slider.value.ToString(CultureInfo.InvariantCulture));
 			}
 			foreach (Transform child in t.children.ToArray())
 			{

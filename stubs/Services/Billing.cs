@@ -1,7 +1,7 @@
 // Plain stand-in of the in-app billing plugin (IAP, IAPProduct, GoogleIABManager): only what Store calls.
 // It answers unpaid: billing is not supported, product data comes back with a price, every
-// purchase fails and a restore finds nothing. Only a test's own call (the internal flags) may
-// raise billing-supported or complete a purchase. Answers come at once.
+// purchase fails and a restore answers that the call failed. Only a test's own call (the internal
+// flags) may raise billing-supported or complete a purchase. Answers come at once.
 using System;
 using System.Collections.Generic;
 

@@ -2,7 +2,9 @@
 // only what bcFaceBook calls. Sign-in works only for the account that the setting FB_ACCOUNT
 // names (path of a JSON file with id, first_name, last_name and friends, each with the same
 // three) or that a test sets; signed in, FB.API answers the profile query from that account.
-// Init completes on a later frame; every other answer comes at once.
+// Init completes on a later frame; every other answer comes at once. As the SDK does, a sign-in
+// lasts across starts until a logout: the signed-in id is kept in the data folder, and Init signs
+// back in while the account still has that id.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,12 +42,17 @@ public static class FB
     public static bool IsLoggedIn { get; private set; }
     public static string UserId { get; private set; } = string.Empty;
 
+    private static string SessionPath
+    {
+        get { return Path.Combine(UnityEngine.Application.persistentDataPath, "facebook_session"); }
+    }
+
     internal static void Reset()
     {
         accountJson = null;
         sent.Clear();
         IsInitialized = false;
-        Logout();
+        Forget();
     }
 
     public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity)
@@ -53,11 +60,28 @@ public static class FB
         UnityEngine.EngineHost.Later(0f, () =>
         {
             IsInitialized = true;
+            if (File.Exists(SessionPath) && SignIn() == null && UserId != File.ReadAllText(SessionPath))
+            {
+                Forget();
+            }
             onInitComplete?.Invoke();
         });
     }
 
     public static void Login(string scope, FacebookDelegate callback)
+    {
+        string error = SignIn();
+        if (error != null)
+        {
+            callback?.Invoke(new FBResult(null, error));
+            return;
+        }
+        File.WriteAllText(SessionPath, UserId);
+        callback?.Invoke(new FBResult(new JsonObject { ["user_id"] = UserId }.ToJsonString(), null));
+    }
+
+    // Signs in with the set account: null, or what went wrong.
+    private static string SignIn()
     {
         string json = accountJson;
         string path = Environment.GetEnvironmentVariable("FB_ACCOUNT");
@@ -67,8 +91,7 @@ public static class FB
         }
         if (json == null)
         {
-            callback?.Invoke(new FBResult(null, signInUnavailable));
-            return;
+            return signInUnavailable;
         }
         try
         {
@@ -79,15 +102,20 @@ public static class FB
         }
         catch (JsonException e)
         {
-            callback?.Invoke(new FBResult(null, "Facebook sign-in failed: the account is not valid JSON (" + e.Message + ")"));
-            return;
+            return "Facebook sign-in failed: the account is not valid JSON (" + e.Message + ")";
         }
         IsLoggedIn = true;
         UserId = Field(account, "id");
-        callback?.Invoke(new FBResult(new JsonObject { ["user_id"] = UserId }.ToJsonString(), null));
+        return null;
     }
 
     public static void Logout()
+    {
+        Forget();
+        File.Delete(SessionPath);
+    }
+
+    private static void Forget()
     {
         IsLoggedIn = false;
         UserId = string.Empty;
