@@ -16,7 +16,7 @@ public class Ghost : bcCharacter
 
 	public struct GhostInput
 	{
-		public ushort value;
+		public int value;
 
 		public GhostInput(int ticks, InputType input)
 		{
@@ -30,7 +30,7 @@ public class Ghost : bcCharacter
 					if(input == InputType.JUMP)
 						value = 0;
 
-			value += (ushort)(ticks << 2);
+			value += ticks << 2;
 		}
 
 		public InputType GetInput()
@@ -43,9 +43,9 @@ public class Ghost : bcCharacter
 			return InputType.JUMP;
 		}
 
-		public ushort GetTicks()
+		public int GetTicks()
 		{
-			return (ushort)(value >> 2);
+			return value >> 2;
 		}
 	}
 
@@ -449,7 +449,7 @@ public class Ghost : bcCharacter
 			int num = fromChar[bytes[i  ]];
 			num    += fromChar[bytes[i+1]] << 6;
 			num    += fromChar[bytes[i+2]] << 12;
-			val.value = (ushort)num;
+			val.value = num;
 			inputArray.Add(val);
 		}
 

@@ -882,7 +882,12 @@ public class HighScores : MonoBehaviour
 			}
 		}
 		if (pos != -1) {
-			for (int i = (kScoresPerTrack - 1); i > pos; i--) {
+			// A slower entry for this id further down is overwritten by the shift instead of kept.
+			int last = kScoresPerTrack - 1;
+			for (int i = pos + 1; i < last; i++) {
+				if (friend.scores[trackIdx, i].playerId == playerId) { last = i; break; }
+			}
+			for (int i = last; i > pos; i--) {
 				friend.scores[trackIdx,i] = friend.scores[trackIdx,i - 1];
 			}
 			

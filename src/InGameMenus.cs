@@ -687,15 +687,15 @@ public class InGameMenus : MonoBehaviour
 		if (button != null){
 			// The selected score type's button is made non-interactive, marking it as current; the
 			// other two stay tappable.
-			button.interactable = options.defaultScoreType == ScoreType.LOCAL;
+			button.interactable = options.defaultScoreType != ScoreType.LOCAL;
 		}
 		button = friendScoresButton.GetComponent<Button>();
 		if (button != null){
-			button.interactable = options.defaultScoreType == ScoreType.FRIEND;
+			button.interactable = options.defaultScoreType != ScoreType.FRIEND;
 		}
 		button = globalScoresButton.GetComponent<Button>();
 		if (button != null){
-			button.interactable = options.defaultScoreType == ScoreType.GLOBAL;
+			button.interactable = options.defaultScoreType != ScoreType.GLOBAL;
 		}
 	}
 

@@ -148,7 +148,12 @@ public class LevelCurve : bcGameObject
 	
 	void	CreateLineComponent()
 	{
-		lineRender = gameObject.AddComponent<LineRenderer>();
+		// A curve keeps one line renderer, so a second Generate Mesh reuses it.
+		lineRender = GetComponent<LineRenderer>();
+		if (lineRender == null)
+		{
+			lineRender = gameObject.AddComponent<LineRenderer>();
+		}
 		lineRender.material = line.material;
 		lineRender.SetVertexCount(0);
 		lineRender.SetWidth(line.width, line.width);
@@ -326,11 +331,13 @@ public class LevelCurve : bcGameObject
 	}
 
 	/*
-	 * Calculates the x component of the normal at the given x position
+	 * Calculates the slope at the given world x position, in the stored form of the control
+	 * points, whose y is negated: the normal (-dy, dx) gives -dy/dx as x over y.
 	 */
 	private float GetTangentAtPoint(float xPosWS)
 	{
-		return GetNormalAtPoint(xPosWS).x;
+		Vector2 normal = GetNormalAtPoint(xPosWS);
+		return normal.x / normal.y;
 	}
 
 	/*
@@ -424,9 +431,9 @@ public class LevelCurve : bcGameObject
 		if (autoVel)
 		{
 			// With autoVel set, the slope is taken from the existing curve at this x, so a point
-			// added to an empty curve gets slope 0. GetTangentAtPoint takes a world x, while xPos
-			// here is local.
-			newCurvePoint.leftVel = GetTangentAtPoint(xPos);
+			// added to an empty curve gets slope 0. GetTangentAtPoint takes a world x, so the local
+			// xPos is offset by the curve's position.
+			newCurvePoint.leftVel = GetTangentAtPoint(xPos + defaultPos.x);
 			newCurvePoint.rightVel = newCurvePoint.leftVel;
 		}
 		else
@@ -749,6 +756,11 @@ public class LevelCurve : bcGameObject
 			newNormals = new Vector3[totalVertSize];
 			newUV = new Vector2[totalVertSize];
 			
+			// The mesh made for the last point count is freed before its replacement.
+			if (mesh != null)
+			{
+				Destroy(mesh);
+			}
 			mesh = new Mesh();
 			
 			// Using .mesh rather than .sharedMesh gives this renderer its own instance while it is

@@ -55,7 +55,7 @@ public class LevelProperties : MonoBehaviour
 		try {
 			worldIdx = System.Convert.ToInt32(trackName.Substring(1, 1));
 			trackIdx = System.Convert.ToInt32(trackName.Substring(3, 1));
-		} catch (System.FormatException) {
+		} catch (System.Exception e) when (e is System.FormatException || e is System.ArgumentOutOfRangeException) {
 			worldIdx = 0;
 			trackIdx = 0;
 			// The message uses the loaded level name, not trackName.

@@ -570,6 +570,7 @@ public class MainMenu : MonoBehaviour
         worldSelect.medalIcon[uiIndex].SetActive(true);
         worldSelect.medalText[uiIndex].text = medalsText;
         worldSelect.medalText[uiIndex].fontSize = 28;
+        worldSelect.medalText[uiIndex].color = Color.white;
         worldSelect.medalTotalText[uiIndex].text = medalsOutOfText;
         worldSelect.worldName[uiIndex].color = Color.white;
         worldSelect.worldImage[uiIndex].color = Color.white;

@@ -226,13 +226,14 @@ public class MovingObject : bcTriggerable
 				if (moveAmount >= distToTarget) {
 					currentOffset = targetPoint;
 
+					// Without loop, the object goes back and forth: it is on its way back while
+					// the point it left is after the one it reached.
+					bool goingBack = !loop && previousPoint > nextPoint;
 					previousPoint = nextPoint;
-					nextPoint++;
+					nextPoint += goingBack ? -1 : 1;
 	
-					if (nextPoint >= offset.Length) {
-						// Without loop, nextPoint stays on the last point, so the object stops
-						// there.
-						nextPoint = loop ? 0 : offset.Length - 1;
+					if (nextPoint >= offset.Length || nextPoint < 0) {
+						nextPoint = loop ? 0 : Mathf.Clamp(previousPoint + (goingBack ? 1 : -1), 0, offset.Length - 1);
 					}
 				} else {
 					Vector2 toTargetPoint = targetPoint - currentOffset;

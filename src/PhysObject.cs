@@ -293,9 +293,7 @@ public class PhysObject : bcTriggerable {
 				}					
 					
 				float impactSpeed = state.impactVel.magnitude;
-				// impactSpeed is compared against the square of the range minimum, while the
-				// volume below uses the minimum directly.
-				if (impactSpeed > impactSndSpeedRange.x * impactSndSpeedRange.x && impactSnd != null && Time.time > soundCooldownTime) {
+				if (impactSpeed > impactSndSpeedRange.x && impactSnd != null && Time.time > soundCooldownTime) {
 					soundCooldownTime = Time.time + impactSndCooldown;
 					// The cooldown is still used for ghosts that are not heard, so every copy
 					// keeps the same timing.

@@ -443,6 +443,7 @@ public class PhysicsSystem : MonoBehaviour
 
         // Apply more if needed
         state.vel += boostAccel * deltaTime;
+        curSpeed = state.vel.magnitude;
 
         // Clamp max speed - either by magnitude or by component if we're boosting in a custom direction
         if (boostAccel != Vector2.zero)
@@ -1135,7 +1136,7 @@ public class PhysicsSystem : MonoBehaviour
             state.pos = attachPoint + normal * maxDist;
 
             Vector2 relVel = state.vel - attachedVel;
-            float dp = Vector2.Dot(normal, relVel);
+            float dp = Mathf.Max(0f, Vector2.Dot(normal, relVel));
             // dp is the outward relative speed along the tether, which is removed so the player
             // swings without bouncing back.
             state.impactVel = normal * dp;
@@ -1188,7 +1189,7 @@ public class PhysicsSystem : MonoBehaviour
 
                 float levelY = levelCurves[i].GetWorldPosY(pos.x);
                 float diff = pos.y - levelY;
-                if (diff < yDiff)
+                if (Mathf.Abs(diff) < Mathf.Abs(yDiff))
                 {
                     yDiff = diff;
                     curveNormal = levelCurves[i].GetNormalAtPoint(pos.x);

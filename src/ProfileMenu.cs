@@ -146,14 +146,15 @@ public class ProfileMenu : MonoBehaviour
                     GameObject friendBtn = null;
 
                     // Row objects are pooled and reused across refreshes, growing only when there
-                    // are more friends than before. Rows beyond the current friend count are left
-                    // as they are.
+                    // are more friends than before. Rows beyond the current friend count are
+                    // hidden below.
                     if (i >= friendBtns.Count)
                     {
                         friendBtns.Add(Instantiate(Resources.Load("UI/MainMenu/Friend")) as GameObject);
                     }
 
                     friendBtn = friendBtns[i];
+                    friendBtn.SetActive(true);
                     friendBtn.transform.SetParent(menuObjects.facebookFriendContent.transform, true);
                     friendBtn.name = "Friend_" + i;
 
@@ -184,6 +185,12 @@ public class ProfileMenu : MonoBehaviour
                     friendBtn.transform.FindChild("AddRivalPlus").gameObject.SetActive(!isRival);
                     friendBtn.transform.FindChild("FriendCheck").gameObject.SetActive(isRival);
                 }
+            }
+
+            // Rows left over from a longer list are hidden.
+            for (int i = numFriends; i < friendBtns.Count; i++)
+            {
+                friendBtns[i].SetActive(false);
             }
 
             RectTransform facebookFriendContent = menuObjects.facebookFriendContent.GetComponent<RectTransform>();

@@ -38,10 +38,10 @@ public class QuadExtras : bcGameObject {
 	}
 	
 	void UpdateMaterial() {
-		// Reading renderer.material gives this object its own material instance, which OnDestroy
-		// then frees.
-		if (this.renderer != null && scrollTime != 0f && renderer.material.shader == Shader.Find("Sprites/TexQuadScroll")) {
-			replacedMaterial = true;
+		// A quad with the scrolling shader reads renderer.material here, which gives it its own
+		// material instance for OnDestroy to free.
+		if (this.renderer != null && scrollTime != 0f && renderer.sharedMaterial.shader == Shader.Find("Sprites/TexQuadScroll")) {
+			replacedMaterial = renderer.material != null;
 		}
 	}
 	

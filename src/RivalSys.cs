@@ -204,6 +204,7 @@ public class RivalSys : MonoBehaviour {
 	public void SetShowGhost(int playerId, bool newVal) {
 		if (playerId == -2) {
 			showLocalGhost = newVal;
+			SaveRivals();
 		} else {
 			int idx = FindSlotForRivalId(playerId);
 			if (idx >= 0) {

@@ -90,7 +90,7 @@ public class SpriteExtras : bcGameObject {
 	
 	// Update is called once per frame
 	void Update () {
-		if (!showInPrerace) renderer.enabled = !game.IsRaceStage(RaceStage.COUNTDOWN);
+		if (!showInPrerace) renderer.enabled = game == null || !game.IsRaceStage(RaceStage.COUNTDOWN);
 		
 		// Scrolling and fading pause along with the game; with no game they keep running.
 		if (game == null || game.isPaused == false) {

@@ -10,11 +10,11 @@ public class TrackInfo : MonoBehaviour
     static int[] numTracks = new int[] { 0 , 7, 7, 7 };
 
     [HideInInspector]
-    public string[] trackNamesW1 = new string[] { "Track 1", "Track 2", "Track 3", "Track 4", "Track 5", "Track 6" };
+    public string[] trackNamesW1 = new string[] { "Track 1", "Track 2", "Track 3", "Track 4", "Track 5", "Track 6", "Track 7" };
     [HideInInspector]
-    public string[] trackNamesW2 = new string[] { "Track 1", "Track 2", "Track 3", "Track 4", "Track 5", "Track 6" };
+    public string[] trackNamesW2 = new string[] { "Track 1", "Track 2", "Track 3", "Track 4", "Track 5", "Track 6", "Track 7" };
     [HideInInspector]
-    public string[] trackNamesW3 = new string[] { "Track 1", "Track 2", "Track 3", "Track 4", "Track 5", "Track 6" };
+    public string[] trackNamesW3 = new string[] { "Track 1", "Track 2", "Track 3", "Track 4", "Track 5", "Track 6", "Track 7" };
 
     [HideInInspector]
     public string[] worldNames = new string[] { "World 1", "World 2", "World 3" };
@@ -52,7 +52,7 @@ public class TrackInfo : MonoBehaviour
     }
 
     /// <summary>
-    /// Track is 1-based and unchecked, so values outside 1-6 throw. Unknown worlds add no name, and
+    /// Track is 1-based and unchecked, so values outside 1-7 throw. Unknown worlds add no name, and
     /// an empty string comes back when there is no instance. For example, (2, 3, true) gives "2-3
     /// Track 3".
     /// </summary>

@@ -340,11 +340,15 @@ public class Trigger : bcGameObject
 				if (timeToTrigger > 0.0f)
 				{
 					tchar.timeInTrigger += deltaTime;
-					// Fires every step once the dwell time is reached; timeInTrigger is only
-					// cleared on level reset.
-					if (tchar.timeInTrigger >= timeToTrigger)
+					// Fires on the step the dwell time is reached (on every step after it if
+					// continuous), gated by the cooldown; timeInTrigger is cleared on leaving.
+					if (tchar.timeInTrigger >= timeToTrigger && (isContinuous || tchar.timeInTrigger - deltaTime < timeToTrigger))
 					{
-						OnTrigger(tchar);
+						if (tchar.lastTriggerTime < 0.0f || game.GetCourseTime() > tchar.lastTriggerTime + triggerCooldown)
+						{
+							tchar.lastTriggerTime = game.GetCourseTime();
+							OnTrigger(tchar);
+						}
 					}
 				}
 				else
@@ -360,6 +364,10 @@ public class Trigger : bcGameObject
 						}
 					}
 				}
+			}
+			else
+			{
+				tchar.timeInTrigger = 0.0f;
 			}
 
 			// Off event is only sent for continuous triggers, on the step the overlap ends.

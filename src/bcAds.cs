@@ -191,11 +191,12 @@ public class bcAds : MonoBehaviour
 
         intState = IntersitialState.NONE;
 
-        // adClosedFunc is not cleared after the call, so it runs again on each later destroy until
-        // a new show replaces it.
+        // adClosedFunc is cleared before the call, so it runs once for the ad that was shown.
         if (this.adClosedFunc != null)
 		{
-			this.adClosedFunc();
+			OnAdClosed closedFunc = this.adClosedFunc;
+			this.adClosedFunc = null;
+			closedFunc();
 		}
 
         if (loadNext)

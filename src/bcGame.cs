@@ -417,7 +417,7 @@ public class bcGame : MonoBehaviour {
 
 	private void ResetGame(NewGameParam param) {
 		// Need to reset everything, including recreating objects
-		bool isFromWinScreen = IsRaceStage(RaceStage.IN_PROGRESS);
+		bool isFromWinScreen = IsRaceStage(RaceStage.FINISHED);
 	
 		gotTrackPickup = false;		
 		SetPaused(false);

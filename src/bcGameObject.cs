@@ -42,8 +42,8 @@ public class bcGameObject : MonoBehaviour
 
     public void SetVisibilityMode(VisibilityMode newMode)
     {
-		// Early return matters: GHOST lowers sort order relative to the current value, so
-		// repeating it would keep sinking sprites.
+		// An unchanged mode is skipped. GHOST places sprites one below the sort order recorded at
+		// init, so cycling through the modes never sinks them further.
 		if (newMode == visibilityMode)
 			return;
 
@@ -78,7 +78,7 @@ public class bcGameObject : MonoBehaviour
 			foreach (ChildSprite spr in sprites)
 			{
 				spr.sprite.color = new Color(0.4f, 0.5f, 0.9f, 0.25f);
-				spr.sprite.sortingOrder = spr.sprite.sortingOrder - 1;
+				spr.sprite.sortingOrder = spr.sortingOrder - 1;
 			}
     	}
 		else if (newMode == VisibilityMode.INACTIVE)

@@ -145,10 +145,21 @@ public class ExtrasTests
 		ads.ShowInterstitial(null, null);
 		Assert.False(ads.IsInterstitialActive());
 		Play.Do("wait 0.2");
-		ads.ShowInterstitial(null, null);
+		int closed = 0;
+		ads.ShowInterstitial(null, () => closed++);
 		Assert.True(ads.IsInterstitialActive());
 		Assert.InRange(ads.GetTimeTilNextInterstitial(), ads.minTimeInterstitial - 0.01f, ads.minTimeInterstitial);
-		Play.Do("wait 3.1");
+		// It closes, and the next one fails to load: the closed callback runs once.
+		InterstitialAd.failLoads = true;
+		try
+		{
+			Play.Do("wait 3.1");
+		}
+		finally
+		{
+			InterstitialAd.failLoads = false;
+		}
+		Assert.Equal(1, closed);
 		ads.ShowInterstitial(null, null);
 		Assert.False(ads.IsInterstitialActive());
 	}
@@ -171,7 +182,7 @@ public class ExtrasTests
 		StepUntil(() => Game.IsRaceStage(RaceStage.FINISHED));
 		string[] reported = Social.achievements.Select(a => a.id + " " + a.percentCompleted).ToArray();
 		Assert.Equal(new[] { "firstPickup 100", "firstSub10 100", "firstStar 100" }, reported);
-		Assert.Equal("W1T2 806", Social.scores[0].leaderboardID + " " + Social.scores[0].value);
+		Assert.Equal("W1T2 809", Social.scores[0].leaderboardID + " " + Social.scores[0].value);
 
 		// A slower second run earns the sub-10 achievement again: only its time is reported.
 		string log = Logged("click EndRetryBtn", "wait 1");
@@ -383,6 +394,16 @@ public class ExtrasTests
 		Assert.NotEqual(surface, wave.GetWorldPosY(Runner.GetCenterPos().x));
 		Assert.NotEqual(lineY, line.positions[200].y);
 		Assert.InRange(Runner.GetCenterPos().y - wave.GetWorldPosY(Runner.GetCenterPos().x), 0f, 0.6f);
+
+		// Generate Mesh again keeps the one line; a new point count frees the mesh it replaces.
+		wave.GenerateMesh();
+		Assert.Single(wave.GetComponents<LineRenderer>());
+		MeshFilter filter = wave.GetComponent<MeshFilter>();
+		Mesh first = filter.sharedMesh;
+		wave.optimizeCurve = true;
+		StepUntil(() => !ReferenceEquals(filter.sharedMesh, first));
+		EngineHost.Step();
+		Assert.True(first == null);
 	}
 
 	[Fact]

@@ -10,7 +10,7 @@ public class GhostTests
 		{
 			new Ghost.GhostInput(12, InputType.JUMP),
 			new Ghost.GhostInput(40, InputType.JUMP_RELEASE),
-			new Ghost.GhostInput(16000, InputType.ROLL),
+			new Ghost.GhostInput(32000, InputType.ROLL),
 		};
 		string ascii = Ghost.ConvertToAsciiString(inputs, CharacterType.RED_PANDA);
 
@@ -21,7 +21,7 @@ public class GhostTests
 		Assert.Equal(CharacterType.RED_PANDA, character);
 		Assert.Equal(3, back.Count);
 		Assert.Equal(InputType.JUMP_RELEASE, back[1].GetInput());
-		Assert.Equal(16000, back[2].GetTicks());
+		Assert.Equal(32000, back[2].GetTicks());
 		Assert.Equal(InputType.ROLL, back[2].GetInput());
 	}
 

@@ -4,7 +4,9 @@
 // screen Local (148, 150), Friend (288, 150), Global (428, 150).
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static Play;
 
@@ -19,6 +21,11 @@ public class RaceTests
 	{
 		Play.Start(platform);
 		EnterTrack(track);
+	}
+
+	static Button EndButton(string name)
+	{
+		return UnityEngine.Object.FindObjectsOfType(typeof(Button)).Cast<Button>().First(b => b.name == name);
 	}
 
 	// The input of a plain run: a jump at the pit.
@@ -134,9 +141,9 @@ public class RaceTests
 
 		StarRun();
 		string end = Play.Do("wait 3", "show");
-		Assert.Contains("LastTimeTxt: 8.070", end);
-		Assert.Contains("NextMedalTxt: your best 8.070", end);
-		Assert.Contains("TimesTxt: 8.070", end);
+		Assert.Contains("LastTimeTxt: 8.073", end);
+		Assert.Contains("NextMedalTxt: your best 8.073", end);
+		Assert.Contains("TimesTxt: 8.073", end);
 		Assert.Contains("NEW BEST", end);
 		Assert.Contains("Label: PLATINUM STAR", end);
 		Assert.Contains("BannerTxt: Finders Keepers", end);
@@ -152,6 +159,10 @@ public class RaceTests
 		GameOptions options = Play.Find<GameOptions>();
 		Play.Do("tap 288 150");
 		Assert.Equal(ScoreType.FRIEND, options.defaultScoreType);
+		// The chosen board's button is the one made non-interactive.
+		Assert.False(EndButton("FriendBtn").interactable);
+		Assert.True(EndButton("LocalBtn").interactable);
+		Assert.True(EndButton("GlobalBtn").interactable);
 		Play.Do("tap 428 150");
 		Assert.Equal(ScoreType.GLOBAL, options.defaultScoreType);
 		Play.Do("tap 148 150");
@@ -248,7 +259,7 @@ public class RaceTests
 	}
 
 	[Fact]
-	public void MedalLimitsIncludeTheirTimeAndTheBestSixScoresAreKeptInOrder()
+	public void MedalLimitsIncludeTheirTimeTheBestSixScoresAreKeptInOrderAndAFriendHasOneEntry()
 	{
 		Load("W1T2");
 		HighScores scores = Play.Find<HighScores>();
@@ -274,6 +285,59 @@ public class RaceTests
 		scores.ClearMedals();
 		scores.LoadMedals();
 		Assert.Equal(AwardedMedals.STAR, scores.GetMedalOnTrack(1, 3));
+
+		// Cat's better time moves her entry up past Bob's.
+		scores.AddScoreFriend("Ann", 5000, 1, 1, 4);
+		scores.AddScoreFriend("Bob", 6000, 2, 1, 4);
+		scores.AddScoreFriend("Cat", 7000, 3, 1, 4);
+		scores.AddScoreFriend("Cat", 5500, 3, 1, 4);
+		scores.GetHighscoresString(1, 4, 6, ScoreType.FRIEND, false, out places, out times, out names, out highlight, false);
+		Assert.Equal("5.000\n5.500\n6.000", times.TrimEnd('\n'));
+		Assert.Equal("Ann\nCat\nBob", names.TrimEnd('\n'));
+	}
+
+	[Fact]
+	public void ABoostClampsTheSpeedItGivesAndTheNearestCurveAboveOrBelowIsFound()
+	{
+		Load("W1T2");
+		PhysicsSystem physics = Game.physicsSystem;
+		PlayerState state = Runner.GetState();
+		state.vel = new Vector2(2f, 0f);
+		physics.OnSpeedBoost(ref state, new Vector2(20f, 0f), false, Vector2.zero, 0f, 10f, 0f, 0f, 0f, Time.fixedDeltaTime);
+		Assert.Equal(10f, state.vel.x, 3);
+
+		// Halfway through its morph, the wave curve lies under the hill it morphs towards; a point
+		// just above the wave is nearer to it than to the hill.
+		LevelCurve[] curves = UnityEngine.Object.FindObjectsOfType(typeof(LevelCurve)).Cast<LevelCurve>().ToArray();
+		LevelCurve wave = curves.First(c => c.name == "Wave Curve");
+		curves.First(c => c.name == "Morph Target").collisionFlags = CollisionFlags.ALL;
+		wave.PrePlayerFixedUpdate(1.5f);
+		float distance = 0f;
+		Vector2 normal = Vector2.zero;
+		Assert.True(physics.FindCurveBelowPos(new Vector2(46f, wave.GetWorldPosY(46f) + 0.1f), 1f, CollisionFlags.PLAYER, ref distance, ref normal));
+		Assert.Equal(0.1f, distance, 3);
+	}
+
+	[Fact]
+	public void ADwellTriggerFiresOnceAStayAndAMoverWithoutLoopTurnsBack()
+	{
+		Load("W1T2");
+		Trigger trigger = UnityEngine.Object.FindObjectsOfType(typeof(Trigger)).Cast<Trigger>().First(t => t.name == "Scenery Trigger");
+		trigger.circleRadius = 3f;
+		trigger.timeToTrigger = 0.1f;
+		trigger.triggerSnd = Game.goldSnd;
+		RunTo(12f);
+		Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>(), s => s.clip == Game.goldSnd);
+
+		// The platform goes to +0.5, then -0.5 (3 s), and is half way back 1.5 s later.
+		MovingObject mover = Play.Find<MovingObject>();
+		mover.loop = false;
+		mover.ResetVariables();
+		for (int i = 0; i < 270; i++)
+		{
+			mover.PrePlayerFixedUpdate(1f / 60f);
+		}
+		Assert.InRange(mover.GetPivotPosition().x, 38.7f, 38.8f);
 	}
 
 	[Fact]
