@@ -19,7 +19,7 @@ public class Achievements : MonoBehaviour {
 	private GameOptions options;
 	private InGameMenus menu;
 
-	private Trophy[] achievements = new Trophy[27];
+	private Trophy[] achievements = new Trophy[(int)TrophyTypes.NUM_TROPHIES];
     private const string kAchievementKey = "TR";
 
 	public AudioClip achievementSnd;
@@ -91,7 +91,7 @@ public class Achievements : MonoBehaviour {
 		tempTrophy.onlineId = "unlockW3";
 		achievements[(int)tempTrophy.type] = tempTrophy;
 
-		for (int world = 1; world <= 3; ++world) {
+		for (int world = 1; world <= HighScores.kMaxWorlds; ++world) {
 			int offset = GetWorldOffset(world);
 
 			tempTrophy.type = (TrophyTypes)((int)TrophyTypes.ALL_UNLOCKED + offset);
@@ -143,7 +143,7 @@ public class Achievements : MonoBehaviour {
     }
 
     public static int GetWorldOffset(int world) {
-		if (world < 1 || world > 3)
+		if (world < 1 || world > HighScores.kMaxWorlds)
 			Debug.LogError("Invalid world in GetWorldOffset : " + world);
 
 		if (world == 2)

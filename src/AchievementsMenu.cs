@@ -7,7 +7,7 @@ public class AchievementsMenu : MonoBehaviour {
 	/// <summary>
 	/// Fixed for 27 trophies; GetNumTrophies beyond that overflows the array.
 	/// </summary>
-	private GameObject[] trophyObj = new GameObject[27];
+	private GameObject[] trophyObj = new GameObject[(int)TrophyTypes.NUM_TROPHIES];
 	private float stepY = 90.0f;
 	private GameCenter gameCenter;
 
@@ -42,7 +42,7 @@ public class AchievementsMenu : MonoBehaviour {
 			// entries.
 			int offset = 0;
 			// Rows must already exist for every named trophy, so GetNumTrophies has to cover them.
-			for (int i = 0; i < 27; i++)
+			for (int i = 0; i < (int)TrophyTypes.NUM_TROPHIES; i++)
 			{
 				Trophy t = achievements.GetAchievement((TrophyTypes)i);
 				if (t.unlocked && t.name != null)
@@ -62,7 +62,7 @@ public class AchievementsMenu : MonoBehaviour {
 				}
 			}
 
-			for (int i = 0; i < 27; i++)
+			for (int i = 0; i < (int)TrophyTypes.NUM_TROPHIES; i++)
 			{
 				Trophy t = achievements.GetAchievement((TrophyTypes)i);
 				if (t.unlocked == false && t.name != null)

@@ -8,8 +8,8 @@ public class CharacterMenu : MonoBehaviour
     [System.Serializable]
     public class CharacterBtns
     {
-        [NonSerialized] public GameObject[] hats = new GameObject[19];
-        [NonSerialized] public Image[] colors = new Image[15];
+        [NonSerialized] public GameObject[] hats = new GameObject[CharacterCustomization.MAX_HATS];
+        [NonSerialized] public Image[] colors = new Image[CharacterCustomization.MAX_CHAR_COLORS];
 
         public Text characterType;
         public Button prevBtn;
@@ -33,7 +33,7 @@ public class CharacterMenu : MonoBehaviour
 
     public CharacterBtns menuObjects;
     public AudioClip clickSnd;
-    public int[] hatIndex = new int[19];
+    public int[] hatIndex = new int[CharacterCustomization.MAX_HATS];
 
     private CharacterType shownCharacter = CharacterType.NONE;
     private CharacterType newShownCharacter = CharacterType.NONE;
@@ -71,7 +71,7 @@ public class CharacterMenu : MonoBehaviour
         UpdateColorCheckmark();
 
         // set up hats
-        for (int h = 0; h < 19; ++h)
+        for (int h = 0; h < CharacterCustomization.MAX_HATS; ++h)
         {
             if (menuObjects.hats[h] == null)
             {
@@ -86,7 +86,7 @@ public class CharacterMenu : MonoBehaviour
         // first loop through hats we own, then list the ones we don't
         for (int stage = 0; stage < 2; ++stage)
         {
-            for (int h = 0; h < 19; ++h)
+            for (int h = 0; h < CharacterCustomization.MAX_HATS; ++h)
             {
                 if (!charCustom.hatArray[h].enabled)
                     continue;
@@ -202,7 +202,7 @@ public class CharacterMenu : MonoBehaviour
         // is clamped to 0..18 so it always indexes the 19 hat slots.
         float scrollPos = menuObjects.hatScroller.horizontalNormalizedPosition * hatScrollWidth;
         int curHatScrollIdx = Mathf.RoundToInt(scrollPos/hatScrollStep);
-        curHatScrollIdx = Mathf.Clamp(curHatScrollIdx, 0, 18);
+        curHatScrollIdx = Mathf.Clamp(curHatScrollIdx, 0, CharacterCustomization.MAX_HATS - 1);
         // Only a change of slot updates the selection, so the highlight and description are not
         // rebuilt every frame while the scroller rests.
         if (curHatScrollIdx != lastSrolledHatIdx)

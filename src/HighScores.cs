@@ -21,17 +21,17 @@ public class HighScores : MonoBehaviour
 		public void Init() {
 			// Every array holds 21 tracks, kMaxWorlds (3) times kMaxTracks (7), indexed by
 			// GetTrackIndex. Each track has six score slots, matching kScoresPerTrack.
-			scores = new Score[21,6];
-			last = new LastScore[21];
-			bestAcked = new AckedScore[21];
-			trackRank = new ScoreRank[21];
-			loadState = new ScoreLoadState[21];
+			scores = new Score[kMaxWorlds * kMaxTracks, kScoresPerTrack];
+			last = new LastScore[kMaxWorlds * kMaxTracks];
+			bestAcked = new AckedScore[kMaxWorlds * kMaxTracks];
+			trackRank = new ScoreRank[kMaxWorlds * kMaxTracks];
+			loadState = new ScoreLoadState[kMaxWorlds * kMaxTracks];
 
 
-			int numTracks = 21;
+			int numTracks = kMaxWorlds * kMaxTracks;
 			for (int i = 0; i<numTracks; i++)
 			{
-				for (int j = 0; j < 6; j++) {
+				for (int j = 0; j < kScoresPerTrack; j++) {
 					scores[i, j].name = "";
 					scores[i, j].time = 0;
 					scores[i, j].place = 0;
@@ -53,7 +53,7 @@ public class HighScores : MonoBehaviour
 		}
 
 		public void ResetTrackScores(int trackIdx) {
-			for (int i=0; i < 6; i++) {
+			for (int i=0; i < kScoresPerTrack; i++) {
 				scores[trackIdx, i].name = string.Empty;
 				scores[trackIdx, i].time = 0;
 				scores[trackIdx, i].place = 0;
@@ -63,7 +63,7 @@ public class HighScores : MonoBehaviour
 		public int FindLastPlaceIndex(int trackIdx) {
 			// Place 0 means the last run has no placement.
 			if (last[trackIdx].place == 0) return -1;
-			for (int i=0; i<6; i++) {
+			for (int i=0; i<kScoresPerTrack; i++) {
 				if (scores[trackIdx, i].place == last[trackIdx].place) {
 					return i;
 				}

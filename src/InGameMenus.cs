@@ -508,7 +508,7 @@ public class InGameMenus : MonoBehaviour
 		showMedal = medal;
 		
 		// Starts at 1 because slot 0 is empty; hides every medal before showing the chosen one.
-		for (int i = 1; i <= 4; ++i){
+		for (int i = 1; i <= (int)AwardedMedals.STAR; ++i){
 			medalDisplay[i].SetActive(false);
 		}
 		
@@ -721,12 +721,12 @@ public class InGameMenus : MonoBehaviour
 
 			// Toasts wait for the base delay plus any medal and new-best time, so they appear
 			// after those.
-			if (Time.time - gameTimeShown > kNewBestTimeDelay + medalDelay + newBestTimeDelay){
+			if (Time.time - gameTimeShown > kAchievementDelay + medalDelay + newBestTimeDelay){
 				achievements.ShowNewToasts(true);
 			}
 			
 			// If this is our new best time, show "NEW BEST" on the ui.
-			if (!showingNewBest && highscores.GetPlacementIndex(ScoreType.LOCAL) == 0 && Time.time - gameTimeShown > 0.5f){
+			if (!showingNewBest && highscores.GetPlacementIndex(ScoreType.LOCAL) == 0 && Time.time - gameTimeShown > kNewBestTimeDelay){
 				showingNewBest = true;
 				newBestTime.SetActive(true);
 				game.PlayNewBestTimeSnd();

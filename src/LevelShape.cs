@@ -24,7 +24,7 @@ public class LevelShape : bcGameObject {
 	[HideInInspector]
 	public bool							playerLooped;
 	[HideInInspector]
-	public bool[]						ghostLoopedArray = new bool[4];
+	public bool[]						ghostLoopedArray = new bool[bcGame.MAX_GHOSTS];
 	
 	private float						lastRotDegs;
 	
@@ -157,7 +157,7 @@ public class LevelShape : bcGameObject {
 	public override void OnLevelReset() {
 		playerLooped = false;
 		// Resets every ghost slot alongside the player's loop flag.
-		for (int i=0;i<4;i++) {
+		for (int i=0;i<bcGame.MAX_GHOSTS;i++) {
 			ghostLoopedArray[i] = false;
 		}
 	}

@@ -86,20 +86,20 @@ public class MainMenu : MonoBehaviour
   [System.Serializable]
   public class MainBtns
   {
-    public Button[] worldBtns = new Button[3];
-    [System.NonSerialized] public GameObject[] lockIcon = new GameObject[3];
-    [System.NonSerialized] public Text[] worldName = new Text[3];
-    [System.NonSerialized] public Image[] worldImage = new Image[3];
+    public Button[] worldBtns = new Button[HighScores.kMaxWorlds];
+    [System.NonSerialized] public GameObject[] lockIcon = new GameObject[HighScores.kMaxWorlds];
+    [System.NonSerialized] public Text[] worldName = new Text[HighScores.kMaxWorlds];
+    [System.NonSerialized] public Image[] worldImage = new Image[HighScores.kMaxWorlds];
     
-    [System.NonSerialized] public GameObject[] medalIcon = new GameObject[3];
-    [System.NonSerialized] public Text[] medalText = new Text[3];
-    [System.NonSerialized] public Text[] medalTotalText = new Text[3];
+    [System.NonSerialized] public GameObject[] medalIcon = new GameObject[HighScores.kMaxWorlds];
+    [System.NonSerialized] public Text[] medalText = new Text[HighScores.kMaxWorlds];
+    [System.NonSerialized] public Text[] medalTotalText = new Text[HighScores.kMaxWorlds];
 
     /// <summary>
     /// Pickup icons are stored flat, seven per world, at index world*7+t. For example, world index
     /// 1 and pickup t=2 is slot 9.
     /// </summary>
-    [System.NonSerialized] public GameObject[] pickupIcons = new GameObject[7 * 3];
+    [System.NonSerialized] public GameObject[] pickupIcons = new GameObject[HighScores.kMaxTracks * HighScores.kMaxWorlds];
   }
 
   public MainBtns worldSelect;
@@ -122,7 +122,7 @@ public class MainMenu : MonoBehaviour
 
   void Start()
   {
-    for (int i = 0; i < 3; i++)
+    for (int i = 0; i < HighScores.kMaxWorlds; i++)
     {
       Button worldButton = worldSelect.worldBtns[i];
       worldSelect.worldImage[i] = worldButton.transform.FindChild("WorldImage").gameObject.GetComponent<Image>();
@@ -131,8 +131,8 @@ public class MainMenu : MonoBehaviour
       worldSelect.medalIcon[i] = worldButton.transform.FindChild("MedalIcon").gameObject;
       worldSelect.medalText[i] = worldButton.transform.FindChild("MedalText").gameObject.GetComponent<Text>();
       worldSelect.medalTotalText[i] = worldButton.transform.FindChild("MedalTotalText").gameObject.GetComponent<Text>();
-      for (int t = 0; t < 7; t++)
-        worldSelect.pickupIcons[(i*7)+t] = worldSelect.worldBtns[i].transform.FindChild("Pickup-T"+(t+1)).gameObject;
+      for (int t = 0; t < HighScores.kMaxTracks; t++)
+        worldSelect.pickupIcons[(i*HighScores.kMaxTracks)+t] = worldSelect.worldBtns[i].transform.FindChild("Pickup-T"+(t+1)).gameObject;
     }
     Text txt = creditsObj.transform.FindChild("Version").gameObject.GetComponent<Text>();
     txt.text = "v " + bcUtil.GetVersionString();
@@ -547,7 +547,7 @@ public class MainMenu : MonoBehaviour
     rivals.GetRivalInfo();
 
     // Worlds are numbered from 1, and the UI arrays from 0.
-    for (int i = 1; i <= 3; i++)
+    for (int i = 1; i <= HighScores.kMaxWorlds; i++)
     {
       bool unlocked = IsWorldUnlocked(i);
       int uiIndex = i - 1;
@@ -565,7 +565,7 @@ public class MainMenu : MonoBehaviour
         // Each track offers four points. Two-digit totals get wider padding, so 12 medals over 5
         // tracks reads "12" and "   / 20".
         string medalsOutOfText = medals > 9 ? "   " : " ";
-        medalsOutOfText = medalsOutOfText + "/ " + 4 * tracks;
+        medalsOutOfText = medalsOutOfText + "/ " + (int)AwardedMedals.STAR * tracks;
 
         worldSelect.medalIcon[uiIndex].SetActive(true);
         worldSelect.medalText[uiIndex].text = medalsText;
@@ -575,10 +575,10 @@ public class MainMenu : MonoBehaviour
         worldSelect.worldName[uiIndex].color = Color.white;
         worldSelect.worldImage[uiIndex].color = Color.white;
 
-        for (int t = 0; t < 7; t++)
+        for (int t = 0; t < HighScores.kMaxTracks; t++)
         {
           bool havePickup = highscores.HasPickupForTrack(i, t + 1);
-          worldSelect.pickupIcons[(uiIndex * 7) + t].SetActive(havePickup);
+          worldSelect.pickupIcons[(uiIndex * HighScores.kMaxTracks) + t].SetActive(havePickup);
         }
 
         // The unlock animation plays only once per world, because the flag is stored right after
@@ -623,9 +623,9 @@ public class MainMenu : MonoBehaviour
         worldSelect.worldName[uiIndex].color = new Color(0.8f, 0.8f, 0.8f);
         worldSelect.lockIcon[uiIndex].gameObject.SetActive(true);
         worldSelect.medalIcon[uiIndex].gameObject.SetActive(false);
-        for (int t = 0; t < 7; t++)
+        for (int t = 0; t < HighScores.kMaxTracks; t++)
         {
-          worldSelect.pickupIcons[(uiIndex * 7) + t].SetActive(false);
+          worldSelect.pickupIcons[(uiIndex * HighScores.kMaxTracks) + t].SetActive(false);
         }
       }
     }
@@ -746,7 +746,7 @@ public class MainMenu : MonoBehaviour
     // An empty entry falls back to a default name, so HasNameBeenSet holds afterwards and
     // SELECT_TRACK does not redirect back here.
     if (!options.HasNameBeenSet())
-      options.SetName("Binturong");
+      options.SetName(GameOptions.defaultName);
 
     if (options.nameDirty)
     {

@@ -130,7 +130,7 @@ public class MovingObject : bcTriggerable
 			
 			// There are four ghost slots; visualOnly objects get a copy only for the replayed
 			// ghost.
-			for (int i = 0; i < 4; i++) {
+			for (int i = 0; i < bcGame.MAX_GHOSTS; i++) {
 
 				if (!visualOnly || game.replayGhostIndex == i) {
 

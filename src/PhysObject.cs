@@ -85,7 +85,7 @@ public class PhysObject : bcTriggerable {
 		// never make copies of their own.
 		if (isActive == false && ghostIdx == -1) {
 			SetGhostIndex(-1);
-			for ( int i = 0; i < 4; i++ ) {
+			for ( int i = 0; i < bcGame.MAX_GHOSTS; i++ ) {
 				GameObject o = Instantiate(this.gameObject) as GameObject;
 				o.name = this.name + "_G" + i;	
 				ghostObjComps[i] = o.GetComponent(typeof(bcTriggerable)) as bcTriggerable;

@@ -51,8 +51,8 @@ public class ProfileMenu : MonoBehaviour
 
         public Text rivalCodeText;
 
-        public Text[] rivalName = new Text[3];
-        public GameObject[] rivalClear = new GameObject[3];
+        public Text[] rivalName = new Text[RivalSys.MAX_ONLINE_GHOSTS];
+        public GameObject[] rivalClear = new GameObject[RivalSys.MAX_ONLINE_GHOSTS];
     }
 
     public void OnShow()
@@ -95,7 +95,7 @@ public class ProfileMenu : MonoBehaviour
     {
         // Always three rival slots, matching the three-entry rivalName and rivalClear arrays;
         // those arrays must hold at least three elements.
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < RivalSys.MAX_ONLINE_GHOSTS; i++)
         {
             // A slot counts as filled when it has either a friend id or an online id; empty string
             // and -1 mark the unset values.
@@ -267,7 +267,7 @@ public class ProfileMenu : MonoBehaviour
 
     public void OnClearRivalClick(int idx)
     {
-        if (idx >= 0 && idx < 3)
+        if (idx >= 0 && idx < RivalSys.MAX_ONLINE_GHOSTS)
         {
             rivals.ClearRival(idx);
             PlayClickSnd();

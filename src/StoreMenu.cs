@@ -8,7 +8,7 @@ public class StoreMenu : MonoBehaviour
 
     public GameObject itemScrollContent;
 
-    GameObject[] itemUIObj = new GameObject[3];
+    GameObject[] itemUIObj = new GameObject[Store.NUM_STORE_ITEMS];
 
     void Awake()
     {
@@ -66,7 +66,7 @@ public class StoreMenu : MonoBehaviour
     /// </summary>
     void CopyStoreItemsToUI()
     {
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < Store.NUM_STORE_ITEMS; i++)
         {
             if (itemUIObj[i] == null)
             {

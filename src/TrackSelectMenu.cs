@@ -23,9 +23,9 @@ public class TrackSelectMenu : MonoBehaviour {
     private GameOptions options;
     private GameCenter gameCenter;
 
-    public Sprite[] trackSpritesW1 = new Sprite[7];
-    public Sprite[] trackSpritesW2 = new Sprite[7];
-    public Sprite[] trackSpritesW3 = new Sprite[7];
+    public Sprite[] trackSpritesW1 = new Sprite[HighScores.kMaxTracks];
+    public Sprite[] trackSpritesW2 = new Sprite[HighScores.kMaxTracks];
+    public Sprite[] trackSpritesW3 = new Sprite[HighScores.kMaxTracks];
 
     private Color unselectedTrackColor = new Color(0.7f, 0.7f, 0.85f);
 
@@ -47,7 +47,7 @@ public class TrackSelectMenu : MonoBehaviour {
         public Text worldName;
         public GameObject rivalInfo;
         public GameObject worldInfo;
-        public GameObject[] worldBackgrounds = new GameObject[3];
+        public GameObject[] worldBackgrounds = new GameObject[HighScores.kMaxWorlds];
 
         [System.NonSerialized]
         public GameObject[] trackBtns = new GameObject[10];
@@ -170,7 +170,7 @@ public class TrackSelectMenu : MonoBehaviour {
             if (isNextWorld) {
 
                 // World 3 has no following world, so its next-world card is hidden.
-                if (playMenuWorld < 3) {    
+                if (playMenuWorld < HighScores.kMaxWorlds) {    
                     trackBtn.SetActive(true);
 
                     Image bg = trackBtn.transform.FindChild("Thumbnail").GetComponent<Image>();
@@ -222,7 +222,7 @@ public class TrackSelectMenu : MonoBehaviour {
         int numMedals = highscores.GetMedalTotal(playMenuWorld);
         int numPickups = highscores.GetPickupTotal(playMenuWorld);
         // Each track counts as four possible medals, so 5 tracks show "x / 20".
-        string medalText = "" + numMedals + " / " + numTracks * 4;
+        string medalText = "" + numMedals + " / " + numTracks * (int)AwardedMedals.STAR;
         string pickupText = "" + numPickups + " / " + numTracks;
 
         menuObjects.medalInfo.text = medalText;

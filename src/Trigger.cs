@@ -119,7 +119,7 @@ public class Trigger : bcGameObject
 		characters.Add(c);
 
 		// Get the ghosts.
-		for (int i = 0; i < 4; ++i)
+		for (int i = 0; i < bcGame.MAX_GHOSTS; ++i)
 		{
 			c = new TriggerChar();
 			c.Reset();

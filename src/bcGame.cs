@@ -237,7 +237,7 @@ public class bcGame : MonoBehaviour {
 		// Only three rival entries are read, which fills ghost slots 1 to MAX_GHOSTS-1. A rival
 		// whose onlineId matches the chosen replay id becomes the replay ghost; otherwise slot 0,
 		// the player's own run, is replayed.
-		for(int i = 0; i < 3; i++) {
+		for(int i = 0; i < RivalSys.MAX_ONLINE_GHOSTS; i++) {
 			if(rivals.rivalInfo[i].onlineId != -1) {
 				ghosts[i + 1].Load(rivals.rivalInfo[i].onlineId);				
 				ghosts[i + 1].SetCustomization(rivals.rivalInfo[i].custom, true, this.charCustomization);

@@ -18,7 +18,7 @@ public class bcTriggerable : bcGameObject
 	/// <summary>
 	/// Per-ghost copies; a ghost's trigger is forwarded to its copy as if the player caused it.
 	/// </summary>
-	protected bcTriggerable[] ghostObjComps = new bcTriggerable[4];
+	protected bcTriggerable[] ghostObjComps = new bcTriggerable[bcGame.MAX_GHOSTS];
 	protected int ghostIdx = -1;
 
 	protected override void OnInit()
