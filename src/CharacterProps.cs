@@ -29,7 +29,7 @@ public struct CharacterCustomizationData
         }
 
         const float valueMix = 0.25f;       // how much value affects the lightness
-        float colorMulti = 1.0f - valueMix + (((float)value / 10.0f)) * valueMix;
+        float colorMulti = 1.0f - valueMix + (value / 10.0f) * valueMix;
 
         return new Color( c.r * colorMulti, c.g * colorMulti, c.b * colorMulti, 1.0f );
     }

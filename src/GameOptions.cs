@@ -142,9 +142,9 @@ public class GameOptions : MonoBehaviour {
 		PlayerPrefs.SetString ("rivalCode", playerRivalCode);
 
 		PlayerPrefs.SetInt("characterType", (int)characterType);
-		PlayerPrefs.SetInt ("charHat", (int)characterCustom.hatIdx);
-		PlayerPrefs.SetInt ("charColor", (int)characterCustom.colorIdx);
-		PlayerPrefs.SetInt ("charValue", (int)characterCustom.value);
+		PlayerPrefs.SetInt ("charHat", characterCustom.hatIdx);
+		PlayerPrefs.SetInt ("charColor", characterCustom.colorIdx);
+		PlayerPrefs.SetInt ("charValue", characterCustom.value);
 
         PlayerPrefs.Save();
 	}

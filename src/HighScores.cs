@@ -255,12 +255,12 @@ public class HighScores : MonoBehaviour
 			// Fields are read as single characters at fixed positions 0, 2 and 4, so world, track
 			// and value must each be one digit. Subtracting 48 turns an ASCII digit into its
 			// number, so '3' becomes 3.
-			int world = (int)pickups[p][0] - 48;
-			int track = (int)pickups[p][2] - 48;
+			int world = pickups[p][0] - 48;
+			int track = pickups[p][2] - 48;
 			if (world < 1 || world > kMaxWorlds || track < 1 || track > kMaxTracks) {
 				continue;
 			}
-			pickupArray[GetTrackIndex(world, track)] = (int) pickups[p][4] - 48;
+			pickupArray[GetTrackIndex(world, track)] = pickups[p][4] - 48;
 		}
 	}
 
@@ -351,12 +351,12 @@ public class HighScores : MonoBehaviour
 			if (medals[m].Length <= 4) {
 				continue;
 			}
-			int world = (int)medals[m][0] - 48;
-			int track = (int)medals[m][2] - 48;
+			int world = medals[m][0] - 48;
+			int track = medals[m][2] - 48;
 			if (world < 1 || world > kMaxWorlds || track < 1 || track > kMaxTracks) {
 				continue;
 			}
-			medalArray[GetTrackIndex(world, track)] = (int) medals[m][4] - 48;
+			medalArray[GetTrackIndex(world, track)] = medals[m][4] - 48;
 		}
 	}
 
@@ -493,7 +493,7 @@ public class HighScores : MonoBehaviour
 		int trackIdx = GetTrackIndex(world, track);
 		if (scorelist.scores[trackIdx, place].time > 0) {
 			nameStr = scorelist.scores[trackIdx, place].name;
-			float time = (float)scorelist.scores[trackIdx, place].time * 0.001f;
+			float time = scorelist.scores[trackIdx, place].time * 0.001f;
 			timeStr += time.ToString("#,0.000") + "\n";
 			return true;
 		}
@@ -569,7 +569,7 @@ public class HighScores : MonoBehaviour
 			              	highlightIdx == -1) {
 				placeStr += "\n";
 				nameStr += options.playerName + "\n";
-				float seconds = (float) scorelist.last[trackIdx].time * 0.001f;
+				float seconds = scorelist.last[trackIdx].time * 0.001f;
 				timeStr += seconds.ToString("#,0.000") + "\n";
 				highlightIdx = numShown;
 			}
@@ -577,7 +577,7 @@ public class HighScores : MonoBehaviour
 			// displayed rows.
 			if (score.time != kEmptyValue) {
 				placeStr += score.place + ".\n";
-				float seconds = (float) score.time * 0.001f;
+				float seconds = score.time * 0.001f;
 				timeStr += seconds.ToString("#,0.000") + "\n";
 				nameStr += score.name + "\n";
 				numShown++;
@@ -603,7 +603,7 @@ public class HighScores : MonoBehaviour
 					int place = scorelist.last[trackIdx].place;
 					placeStr += (place > 0 ? place + "." : string.Empty);
 					nameStr += options.playerName;
-					float seconds = (float) scorelist.last[trackIdx].time * 0.001f;
+					float seconds = scorelist.last[trackIdx].time * 0.001f;
 					timeStr += seconds.ToString("#,0.000");
 					highlightIdx = numShown;
 					if (showLineForLast) {
@@ -1161,8 +1161,8 @@ public class HighScores : MonoBehaviour
 			int trackIdx = GetTrackIndex(world, t);
 			int timeMs = local.scores[trackIdx, 0].time;
 			if (timeMs > 0) {
-				string key = "time" + t;
-				form.AddField(key, timeMs);
+				form.AddField("time" + t, timeMs);
+
 				scoreExists = true;
 			}
 		}

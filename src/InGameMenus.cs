@@ -461,10 +461,10 @@ public class InGameMenus : MonoBehaviour
 			// Square of screen-height size centred horizontally, so the medal target keeps the
 			// same place relative to height on any aspect ratio.
 			Rect screenRect = new Rect( (Screen.width - Screen.height) / 2f, 0, Screen.height, Screen.height );
-			Vector2 centerScreenPos = (Vector2)Camera.main.ScreenToWorldPoint( new Vector3(Screen.width / 2f, Screen.height / 2f, 1f) );
+			Vector2 centerScreenPos = Camera.main.ScreenToWorldPoint( new Vector3(Screen.width / 2f, Screen.height / 2f, 1f) );
 			// Target at 27.5% across and 66.5% up that square; the medal moves there from screen
 			// centre as the lerp grows.
-			Vector2 medalScreenPos = (Vector2)Camera.main.ScreenToWorldPoint( new Vector3(screenRect.x + (screenRect.width * 0.275f), screenRect.y + (screenRect.height * 0.665f), 1f));
+			Vector2 medalScreenPos = Camera.main.ScreenToWorldPoint( new Vector3(screenRect.x + (screenRect.width * 0.275f), screenRect.y + (screenRect.height * 0.665f), 1f));
 			
 			float targetLerp = GetMedalLerp();
 			medalDisplay[ (int)showMedal ].transform.position = Vector2.Lerp(centerScreenPos, medalScreenPos, targetLerp);

@@ -415,8 +415,8 @@ public class LevelCurve : bcGameObject
 		// rely on. A point with the same x as an existing one goes after it.
 		for (int idx = 0; idx < numPoints; idx++)
 		{
-			Vector2 splinePoint = curvePoints[idx].pos;
-			if (splinePoint.x > xPos)
+			if (curvePoints[idx].pos.x > xPos)
+
 			{
 				insertIdx = idx;
 				break;
@@ -640,8 +640,7 @@ public class LevelCurve : bcGameObject
 			else
 			{
 				
-				Vector3 posPoint = new Vector3(xPos - pos.x, GetWorldPosY(xPos) - pos.y, 0f);
-				pointsList.Add(posPoint);
+				pointsList.Add(new Vector3(xPos - pos.x, GetWorldPosY(xPos) - pos.y, 0f));
 			}
 		}
 		
@@ -834,9 +833,7 @@ public class LevelCurve : bcGameObject
 			{
 				// U is mapped across the bounds width in local x, so the texture tiles uvTiling.x
 				// times over the box.
-				float newX = (newVertices[vertIdx].x - minPos.x)/(maxPos.x - minPos.x) * meshProps.uvTiling.x;
-				
-				newUV[vertIdx].x = newX;
+				newUV[vertIdx].x = (newVertices[vertIdx].x - minPos.x)/(maxPos.x - minPos.x) * meshProps.uvTiling.x;
 				newUV[vertIdx].y = 1f;
 
 				newUV[vertIdx+1].x = newUV[vertIdx].x;

@@ -117,7 +117,7 @@ public class LevelShape : bcGameObject {
 			float rotDegs = mover.GetPivotRotation();
 			// Rotates the stored parent-space offset by the mover's pivot angle, so the shape
 			// orbits the pivot instead of staying at a fixed world offset.
-			Vector2 offset = (Vector2)(Quaternion.Euler(0,0,rotDegs) * localOffset);
+			Vector2 offset = Quaternion.Euler(0,0,rotDegs) * localOffset;
 			physShape.rot = Quaternion.Euler(0,0,rotDegs+localRotation);
 			
 			physShape.vel = mover.velocity;

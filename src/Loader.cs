@@ -41,8 +41,7 @@ public class Loader : MonoBehaviour {
 	}
 
 	IEnumerator LoadLevelAsync() {
-		AsyncOperation async = Application.LoadLevelAsync("MainMenu");
+		yield return Application.LoadLevelAsync("MainMenu");
 
-		yield return async;
 	}
 }

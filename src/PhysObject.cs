@@ -188,7 +188,7 @@ public class PhysObject : bcTriggerable {
 	}
 	
 	public bool CheckCollisionFlags(CollisionFlags checkFlags) {
-		return ((collisionFlags & checkFlags) != (CollisionFlags)0);
+		return ((collisionFlags & checkFlags) != 0);
 	}
 	
 	void OnDrawGizmos() {

@@ -836,7 +836,7 @@ public class PhysicsSystem : MonoBehaviour
                 state.vel = state.oldVel;
                 // With deltaTime 0.02 and 4 steps each sub-step is 0.005 seconds; the maxSpeed
                 // clamp is repeated so sub-steps match the main step.
-                float time = deltaTime / (float)kNumCurveResolutionSteps;
+                float time = deltaTime / kNumCurveResolutionSteps;
                 for (int i = 0; i < kNumCurveResolutionSteps; i++)
                 {
                     state.pos += state.vel * time + 0.5f * accel * (time * time);

@@ -322,8 +322,8 @@ public class RivalSys : MonoBehaviour {
 			int idx = FindSlotForRivalId(playerId);
 			if (idx >= 0 && idx < MAX_ONLINE_GHOSTS) {
 
-				int newMins = GetCurrentMins();
-				lastUpdateTime[idx*MAX_WORLDS + world] = newMins;
+				lastUpdateTime[idx*MAX_WORLDS + world] = GetCurrentMins();
+
 				lastUpdateId[idx*MAX_WORLDS + world] = playerId;
 				SaveRivals();
 			}

@@ -112,8 +112,8 @@ public class SpriteExtras : bcGameObject {
 				totalScroll.x += totalScroll.x > 0 ? -scrollLoopAmount : scrollLoopAmount;
 			}
 			
-			Vector3 newPos = new Vector3(initialPos.x + totalScroll.x, initialPos.y + totalScroll.y, transform.localPosition.z);
-			transform.localPosition = newPos;
+			transform.localPosition = new Vector3(initialPos.x + totalScroll.x, initialPos.y + totalScroll.y, transform.localPosition.z);
+
 		}
 	}
 }

@@ -218,7 +218,7 @@ public class Store : MonoBehaviour {
 			Debug.Log("GetProducts " + productIdIos.Length);
 		}
 		gettingProductList = true;
-		IAP.requestProductData(productIdIos, productIdAndroid, (new System.Action<List<IAPProduct>>(OnRecievedProducts)));
+		IAP.requestProductData(productIdIos, productIdAndroid, OnRecievedProducts);
 	}
 
 	private string GetPriceString(string price, string currencyCode) {

@@ -371,8 +371,8 @@ public class TrackSelectMenu : MonoBehaviour {
 
     public void ScrollToTrack(int targetTrack) {
 
-        float curPosX = menuObjects.trackScroll.horizontalNormalizedPosition * trackScrollWidth;
-        startPosX = curPosX;
+        startPosX = menuObjects.trackScroll.horizontalNormalizedPosition * trackScrollWidth;
+
         targetPosX = horizontalTrackStep * (targetTrack - 1);
 
         // When the view already sits on the target, no animation starts, and track clicks stay

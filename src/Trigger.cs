@@ -241,9 +241,9 @@ public class Trigger : bcGameObject
 
 		if (killPlayer)
 		{
-			int l = killTriggerMsg.Length;
 			// killTriggerMsg must hold at least one message or indexing fails.
-			c.obj.OnDeathTrigger(killTriggerMsg[Random.Range(0, l)], playDeathAnim);
+			c.obj.OnDeathTrigger(killTriggerMsg[Random.Range(0, killTriggerMsg.Length)], playDeathAnim);
+
 		}
 
 		if (deactivatePlayer)

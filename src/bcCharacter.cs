@@ -240,8 +240,8 @@ public class bcCharacter : MonoBehaviour {
 	}
 	public Quaternion GetRotation()
 	{
-		float rot = playerState.rotDegs;
-		return Quaternion.Euler(0,0,-rot);
+		return Quaternion.Euler(0,0,-playerState.rotDegs);
+
 	}
 	public Vector2 GetVel()
 	{

@@ -350,12 +350,9 @@ public class bcFaceBook : MonoBehaviour
     // Other methods
     static public void PostToWall( string iTunesURL, string linkName, string linkCaption, string imageSrc )
     {
-        string link = iTunesURL;
-        FB.FacebookDelegate callback = PostToWallCallback;
-
         FB.Feed(
             string.Empty,
-            link,
+            iTunesURL,
             linkName,
             linkCaption,
             string.Empty,
@@ -365,8 +362,9 @@ public class bcFaceBook : MonoBehaviour
             string.Empty,
             string.Empty,
             null,
-            callback
+            PostToWallCallback
         );
+
     }
 
     static void PostToWallCallback(FBResult result)

@@ -147,7 +147,7 @@ public class bcGame : MonoBehaviour {
 		// Get Map triggers
 		GameObject startFlagObj = GameObject.FindGameObjectWithTag("StartFlag");
 		if(startFlagObj != null) {
-			startFlagPos = (Vector2)startFlagObj.transform.position;
+			startFlagPos = startFlagObj.transform.position;
 		}
 	}
 
