@@ -55,8 +55,8 @@ public class CameraFollow : bcGameObject
 		float cameraHeight = Camera.main.orthographicSize * 2;
 		// Fixed 16:9 aspect ratio used only for the gizmo width; other screen shapes are not
 		// reflected.
-		float cameraWidth = 1.77777777777f;
-		Vector2 boxGapSize = new Vector2(cameraWidth * cameraHeight, cameraHeight);
+		float aspectRatio = 1.77777777777f;
+		Vector2 boxGapSize = new Vector2(aspectRatio * cameraHeight, cameraHeight);
 		Gizmos.DrawWireCube(pos, new Vector3(size.x + boxGapSize.x, size.y + boxGapSize.y, 2));
 
 		// draw G range box

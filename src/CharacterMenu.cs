@@ -38,7 +38,7 @@ public class CharacterMenu : MonoBehaviour
     private CharacterType shownCharacter = CharacterType.NONE;
     private CharacterType newShownCharacter = CharacterType.NONE;
     private int selectedHatIdx = -1;
-    private int lastSrolledHatIdx = -1;
+    private int lastScrolledHatIdx = -1;
     private GameObject charPreviewObj;
     private bcCharacter charPreview;
     private Animator charAnim;
@@ -205,9 +205,9 @@ public class CharacterMenu : MonoBehaviour
         curHatScrollIdx = Mathf.Clamp(curHatScrollIdx, 0, CharacterCustomization.MAX_HATS - 1);
         // Only a change of slot updates the selection, so the highlight and description are not
         // rebuilt every frame while the scroller rests.
-        if (curHatScrollIdx != lastSrolledHatIdx)
+        if (curHatScrollIdx != lastScrolledHatIdx)
         {
-            lastSrolledHatIdx = curHatScrollIdx;
+            lastScrolledHatIdx = curHatScrollIdx;
             UpdateSelectedHat(curHatScrollIdx);
         }
     }

@@ -66,14 +66,14 @@ public class DropShadow : bcGameObject
 			if (game.physicsSystem.FindCurveBelowPos(rayPos, maxDistance, state.collisionFlags, ref distance, ref normal)) {
 
 				// Find rotation from normal
-				float dropShadowDistance = 1f - distance / maxDistance;
+				float distanceFade = 1f - distance / maxDistance;
 				
 				float rotDegrees = bcCharacter.GetRotationDegreesFromNormal(normal);
 				
 				// If the shadow is near a wall, fade it out
-				float steepness = Mathf.Clamp01((90 - Mathf.Abs(rotDegrees)) / 90 + 0.2f);
+				float slopeFade = Mathf.Clamp01((90 - Mathf.Abs(rotDegrees)) / 90 + 0.2f);
 
-				dropShadowSprite.color = new Color(dropShadowColor.r, dropShadowColor.g, dropShadowColor.b, dropShadowColor.a * dropShadowDistance * steepness);
+				dropShadowSprite.color = new Color(dropShadowColor.r, dropShadowColor.g, dropShadowColor.b, dropShadowColor.a * distanceFade * slopeFade);
 
 				// The extra 0.03 pushes the shadow slightly below the surface point.
 				dropShadowObj.transform.position = rayPos + new Vector2(0f, -distance - 0.03f);

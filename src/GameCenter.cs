@@ -66,9 +66,9 @@ public class GameCenter : MonoBehaviour {
 	}
 
 	public bool IsAchievementCompleted(string achievementId) {
-		foreach (localAchievement achive in savedAchievements) {
-			if (achive.id == achievementId)
-				return achive.percentCompleted >= 100.0f;
+		foreach (localAchievement achievement in savedAchievements) {
+			if (achievement.id == achievementId)
+				return achievement.percentCompleted >= 100.0f;
 		}
 		return false;
 	}

@@ -307,10 +307,10 @@ public class Ghost : bcCharacter
 #if !UNITY_FLASH && !UNITY_WP8 && !UNITY_BLACKBERRY
 		try
 		{
-			using(StreamReader outFile = new StreamReader(fileName))
+			using(StreamReader inFile = new StreamReader(fileName))
 			{
 				header.Init();
-				header.ghostVersion    = int.TryParse(outFile.ReadLine(), out tmp) ? tmp : 0;
+				header.ghostVersion    = int.TryParse(inFile.ReadLine(), out tmp) ? tmp : 0;
 				ghostInput.Clear();
 				if(header.ghostVersion != kGhostVersion)
 				{
@@ -319,13 +319,13 @@ public class Ghost : bcCharacter
 				}
 				else
 				{
-					header.levelVersion    = int.TryParse(outFile.ReadLine(), out tmp) ? tmp : 0;
-					header.time            = int.TryParse(outFile.ReadLine(), out tmp) ? tmp : 0;
-					header.name            = outFile.ReadLine();
-					str                    = outFile.ReadLine();
+					header.levelVersion    = int.TryParse(inFile.ReadLine(), out tmp) ? tmp : 0;
+					header.time            = int.TryParse(inFile.ReadLine(), out tmp) ? tmp : 0;
+					header.name            = inFile.ReadLine();
+					str                    = inFile.ReadLine();
 					result = true;
 				}
-				outFile.Close();
+				inFile.Close();
 			}
 		}
 		catch(FileNotFoundException exc)

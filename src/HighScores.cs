@@ -1014,12 +1014,12 @@ public class HighScores : MonoBehaviour
 		int trackIdx = GetTrackIndex(world, track);
 		
 		percentile = string.Empty;
-		ScoreRank sarank = GetScorelist(scoretype).trackRank[trackIdx];
-		if (sarank.rank != 0) {
-			percentile += "Rank " + sarank.rank;
+		ScoreRank trackRank = GetScorelist(scoretype).trackRank[trackIdx];
+		if (trackRank.rank != 0) {
+			percentile += "Rank " + trackRank.rank;
 			// Rank 1 of 200 gives 0, clamped to 1, which shows "top 1%". Rank 150 of 200 gives 74,
 			// which shows "bottom 26%". Rank 0 means no rank, and nothing is shown.
-			int p = ((sarank.rank - 1) * 100) / sarank.totalPlayers;
+			int p = ((trackRank.rank - 1) * 100) / trackRank.totalPlayers;
 			p = Mathf.Clamp(p, 1, 99);
 			if (p <= 50) {
 				percentile += " (top " + p + "%)";
@@ -1068,7 +1068,7 @@ public class HighScores : MonoBehaviour
 	private void AddScoreGlobal(string name, int timeMs, int world, int track, string ghostStr) {
 		// Server track code is world * 100 + track, so world 2, track 3 is sent as 203. ParseRank
 		// recovers the track with t % 100.
-		int w = world * 100 + track;
+		int trackCode = world * 100 + track;
 		int trackIdx = GetTrackIndex(world, track);
 		global.last[trackIdx].place = -1;
 		global.last[trackIdx].time = timeMs;
@@ -1099,13 +1099,13 @@ public class HighScores : MonoBehaviour
 		// and the track code, in this order. Changing any part or the order on one side alone
 		// makes every submission fail the check.
 		string check =
-			bcUtil.CalculateMD5Hash(name + timeMs + 5 + BCCC.kStr1 + w); 
+			bcUtil.CalculateMD5Hash(name + timeMs + 5 + BCCC.kStr1 + trackCode); 
 		
 		WWWForm form = new WWWForm();
 		form.AddField("name", name);
 		form.AddField("time", timeMs);
 		form.AddField("check", check);
-		form.AddField("track", w);
+		form.AddField("track", trackCode);
 		form.AddField("id", options.deviceHash);
 		form.AddField("ghost", ghostStr);
 
@@ -1126,11 +1126,11 @@ public class HighScores : MonoBehaviour
 			return;
 		}
 		int trackIdx = GetTrackIndex(levelMgr.worldIndex, levelMgr.trackIndex);
-		int w = levelMgr.worldIndex * 100 + levelMgr.trackIndex;
+		int trackCode = levelMgr.worldIndex * 100 + levelMgr.trackIndex;
 		
 		WWWForm form = new WWWForm();
 		form.AddField("type", "global");
-		form.AddField("track", w);
+		form.AddField("track", trackCode);
 		form.AddField("id", options.deviceHash);
 		
 		global.loadState[trackIdx] = ScoreLoadState.IN_PROGRESS;
@@ -1151,10 +1151,10 @@ public class HighScores : MonoBehaviour
 	/// when the world has no times.
 	/// </summary>
 	public void UpdateTrackRank(int world) {
-		int w = world * 100;
+		int trackCode = world * 100;
 		
 		WWWForm form = new WWWForm();
-		form.AddField("track", w);
+		form.AddField("track", trackCode);
 		form.AddField("id", options.deviceHash);
 		bool scoreExists = false;
 		for (int t = 1; t <= kMaxTracks; t++) {
@@ -1162,7 +1162,6 @@ public class HighScores : MonoBehaviour
 			int timeMs = local.scores[trackIdx, 0].time;
 			if (timeMs > 0) {
 				form.AddField("time" + t, timeMs);
-
 				scoreExists = true;
 			}
 		}
@@ -1193,7 +1192,7 @@ public class HighScores : MonoBehaviour
 					// acknowledged one. Otherwise the rank would describe an older, slower score.
 					if (scoreList.bestAcked[trackIdx].time == 0 ||
 					    addtime <= scoreList.bestAcked[trackIdx].time) {
-						OnUpdatetrackRank(scoreList, trackIdx, place, numplaces);
+						OnUpdateTrackRank(scoreList, trackIdx, place, numplaces);
 					}
 					addtime = 0;
 				}
@@ -1208,7 +1207,7 @@ public class HighScores : MonoBehaviour
 	private void ParseScores(ScoreList scoreList, string[] props, int trackIdx, bool success) {
 		int place = 0;
 		int numplaces = 1;
-		int bestPlace = 0;
+		int addTime = 0;
 		int bestTime = 0;
 		scoreList.ResetTrackScores(trackIdx);
 		
@@ -1243,9 +1242,7 @@ public class HighScores : MonoBehaviour
 			OnlineDB.GetPropInt(props[i], "PLACEMENT", ref place);
 			OnlineDB.GetPropInt(props[i], "BEST", ref bestTime);
 			OnlineDB.GetPropInt(props[i], "NUMSCORES", ref numplaces);
-			// The ADDTIME value is stored in bestPlace and then passed as the acknowledged time to
-			// OnUpdateBestAcked.
-			OnlineDB.GetPropInt(props[i], "ADDTIME", ref bestPlace);
+			OnlineDB.GetPropInt(props[i], "ADDTIME", ref addTime);
 			
 		}
 		// last.place holds the server's PLACEMENT. A missing PLACEMENT leaves 0, which
@@ -1256,8 +1253,8 @@ public class HighScores : MonoBehaviour
 		// Only a time faster than the acknowledged one, or the first one known, replaces it along
 		// with the rank and total.
 		if (scoreList.bestAcked[trackIdx].time == 0 ||
-		    bestPlace < scoreList.bestAcked[trackIdx].time) {
-			OnUpdateBestAcked(scoreList, trackIdx, bestPlace, place, numplaces);
+		    addTime < scoreList.bestAcked[trackIdx].time) {
+			OnUpdateBestAcked(scoreList, trackIdx, addTime, place, numplaces);
 		}
 	}
 	
@@ -1273,7 +1270,7 @@ public class HighScores : MonoBehaviour
 		SaveBestAcked();
 	}
 
-	public void OnUpdatetrackRank(ScoreList scoreList, int trackIdx, int placement, int numPlaces) {
+	public void OnUpdateTrackRank(ScoreList scoreList, int trackIdx, int placement, int numPlaces) {
 		scoreList.trackRank[trackIdx].rank = placement;
 		scoreList.trackRank[trackIdx].totalPlayers = numPlaces;
 		SaveBestAcked();

@@ -24,8 +24,8 @@ public class InGameMenus : MonoBehaviour
 	public Sprite JumpBtn;
 	public Sprite StandBtn;
 
-	private GameObject newBestTime;
-	private GameObject gotPickup;
+	private GameObject newBestTimeObj;
+	private GameObject gotPickupObj;
 
 	private GameObject retryHighlight;
 	private GameObject highlightObj;
@@ -531,8 +531,8 @@ public class InGameMenus : MonoBehaviour
 
 		if (endScreenActive)
 		{
-			newBestTime.SetActive(false);
-			gotPickup.SetActive(game.GotPickupThisRun());
+			newBestTimeObj.SetActive(false);
+			gotPickupObj.SetActive(game.GotPickupThisRun());
 			retryHighlight.SetActive(isTutorialActive);
 			
 			Button b = nextButton.GetComponent<Button>();
@@ -581,8 +581,8 @@ public class InGameMenus : MonoBehaviour
 
 		// Tag lookups here return the first active match; these objects must be unique and active
 		// at this point.
-		newBestTime 	= GameObject.FindGameObjectWithTag("NewBest");
-		gotPickup 		= GameObject.FindGameObjectWithTag("PickupUI");
+		newBestTimeObj 	= GameObject.FindGameObjectWithTag("NewBest");
+		gotPickupObj 	= GameObject.FindGameObjectWithTag("PickupUI");
 		retryHighlight 	= GameObject.FindGameObjectWithTag( "RetryHighlight" );
 		highlightObj	= endScreenUI.transform.FindChild("HighlightPlace").gameObject;
 		
@@ -728,7 +728,7 @@ public class InGameMenus : MonoBehaviour
 			// If this is our new best time, show "NEW BEST" on the ui.
 			if (!showingNewBest && highscores.GetPlacementIndex(ScoreType.LOCAL) == 0 && Time.time - gameTimeShown > kNewBestTimeDelay){
 				showingNewBest = true;
-				newBestTime.SetActive(true);
+				newBestTimeObj.SetActive(true);
 				game.PlayNewBestTimeSnd();
 			}
 		}

@@ -352,9 +352,9 @@ public class LevelCurve : bcGameObject
 		// Central difference over a 0.03 span gives (-dy, dx) for the surface, a vector
 		// perpendicular to its slope. The sign flips for a ceiling so the normal points away from
 		// the solid side. Example: a flat floor gives (0, 0.03), which normalizes to (0, 1).
-		Vector2 tan = new Vector2(GetWorldPosY(xPosWS-0.015f) - GetWorldPosY(xPosWS+0.015f), 0.03f) * coll;
-		tan.Normalize();
-		return tan;
+		Vector2 normal = new Vector2(GetWorldPosY(xPosWS-0.015f) - GetWorldPosY(xPosWS+0.015f), 0.03f) * coll;
+		normal.Normalize();
+		return normal;
 	}
 	
 	/// <summary>
@@ -416,7 +416,6 @@ public class LevelCurve : bcGameObject
 		for (int idx = 0; idx < numPoints; idx++)
 		{
 			if (curvePoints[idx].pos.x > xPos)
-
 			{
 				insertIdx = idx;
 				break;
@@ -970,7 +969,7 @@ public class LevelCurve : bcGameObject
 				origPos.y = GetWorldPosY(origPos.x);
 
 				// Calculate the tangent to see how much we should move the attached object on the Y axis
-				Vector2 result = GetNormalAtPoint(origPos.x);
+				Vector2 normal = GetNormalAtPoint(origPos.x);
 
 				// Get the velocity of the line at the specific point, we might have morphed so we
 				//	need to account for motion on Y
@@ -979,14 +978,14 @@ public class LevelCurve : bcGameObject
 				// update the position of the attached object with any morph/wave factors accounted for
 				attached[attIdx].transform.position = origPos;
 
-				// quat.angle = radius * Mathf.Rad2Deg with radius == Mathf.Acos(y-unit)
-				float ny = Mathf.Clamp(result.y, -1f, 1f);
+				// quat.angle = angleRad * Mathf.Rad2Deg with angleRad == Mathf.Acos(y-unit)
+				float ny = Mathf.Clamp(normal.y, -1f, 1f);
 
 				// get the normal as an angle
-				float radius = (result.x < 0f) ? Mathf.Acos(-ny) : -Mathf.Acos(-ny);
+				float angleRad = (normal.x < 0f) ? Mathf.Acos(-ny) : -Mathf.Acos(-ny);
 
 				// with the angle we construct a rotation quaternion on the attached object
-				float angle = 180f - (radius/Mathf.PI)*180f;
+				float angle = 180f - (angleRad/Mathf.PI)*180f;
 				
 				attached[attIdx].transform.localRotation = Quaternion.AngleAxis(angle, new Vector3(0f,0f,1f));
 

@@ -94,7 +94,7 @@ public class LevelProperties : MonoBehaviour
 	/// Divides all medal times by 1.1 each time it is run, so repeating it compounds the change.
 	/// </summary>
 	[ContextMenu("Convert Times")]
-	public void GenerateMesh() {
+	public void ConvertTimes() {
 		float scale = 1.1f;
 		starTime /= scale;
 		goldTime /= scale;

@@ -42,6 +42,5 @@ public class Loader : MonoBehaviour {
 
 	IEnumerator LoadLevelAsync() {
 		yield return Application.LoadLevelAsync("MainMenu");
-
 	}
 }

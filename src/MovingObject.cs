@@ -206,8 +206,8 @@ public class MovingObject : bcTriggerable
 				float mult = 1;
 
 				if (previousPoint != -1) {
-					Vector2 previousPoint2 = offset[previousPoint];
-					float distFromPointTarget = Vector2.Distance(currentOffset, previousPoint2);
+					Vector2 previousTargetPoint = offset[previousPoint];
+					float distFromPointTarget = Vector2.Distance(currentOffset, previousTargetPoint);
 
 					if (distFromPointTarget < easeDistance) {
 						// For example, easeDistance 2 at 0.5 from the point uses lerp(1, easeMin,

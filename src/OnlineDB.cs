@@ -7,7 +7,7 @@ public class OnlineDB : MonoBehaviour {
 	public const int myNum = 5;
 	public const string kAppId = "rk83fJq1";
 	private const string serverURL = "http://www.ghostserver.example/binturong/server.php?action=";
-	public delegate void ParseProps(string[] props, int userData, string userData2, bool success);
+	public delegate void ParseProps(string[] props, int userData, string userDataStr, bool success);
 	public bool doLogging = false;
 
 	// Holds one running web query

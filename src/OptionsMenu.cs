@@ -148,18 +148,18 @@ public class OptionsMenu : MonoBehaviour
       }
     }
 
-    Button[] nextBtns = optionsObj.GetComponentsInChildren<Button>();
-    foreach (Button next in nextBtns)
+    Button[] buttons = optionsObj.GetComponentsInChildren<Button>();
+    foreach (Button button in buttons)
     {
-      if (next.name == "ControlsBtn")
+      if (button.name == "ControlsBtn")
       {
-        Text controlTxt = next.GetComponentInChildren<Text>();
+        Text controlTxt = button.GetComponentInChildren<Text>();
         controlTxt.text = options.GetControlsText ();
       }
 
-      if (next.name == "GhostBtn")
+      if (button.name == "GhostBtn")
       {
-        Text ghostTxt = next.GetComponentInChildren<Text>();
+        Text ghostTxt = button.GetComponentInChildren<Text>();
         ghostTxt.text = options.GetShowGhostsText ();
 
         ghostX.SetActive (options.ghostMode == GameOptions.GhostVisibility.HIDDEN);

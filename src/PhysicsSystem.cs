@@ -428,12 +428,12 @@ public class PhysicsSystem : MonoBehaviour
         if (slowPerSec > 0f && curSpeed > slowMinSpeed)
         {
             // Reduce the speed over time
-            float slowSpeed2 = Mathf.Max(0f, curSpeed - slowPerSec * deltaTime);
-            slowSpeed2 = Mathf.Max(slowMinSpeed, slowSpeed2);
+            float slowedSpeed = Mathf.Max(0f, curSpeed - slowPerSec * deltaTime);
+            slowedSpeed = Mathf.Max(slowMinSpeed, slowedSpeed);
 
             // Gradual slowing never goes below slowMinSpeed.
-            state.vel *= slowSpeed2 / curSpeed;
-            curSpeed = slowSpeed2;
+            state.vel *= slowedSpeed / curSpeed;
+            curSpeed = slowedSpeed;
         }
 
         if (addVelocity)
@@ -918,12 +918,12 @@ public class PhysicsSystem : MonoBehaviour
             float curveRadius = pivotOffset.magnitude;
             // Rotational speed is taken at the player's contact point, one radius nearer the
             // pivot, and never below zero distance.
-            float arcLength = Mathf.Max(curveRadius - playerRadius, 0f);
+            float contactRadius = Mathf.Max(curveRadius - playerRadius, 0f);
             
             // Perpendicular to the pivot offset gives counter-clockwise motion for positive
             // rotSpeed; a player exactly on the pivot would divide by zero.
             Vector2 radiusPerpendicular = new Vector2(-pivotOffset.y, pivotOffset.x) / curveRadius;
-            Vector2 rotVel = radiusPerpendicular * (radiansPerSecond * arcLength);
+            Vector2 rotVel = radiusPerpendicular * (radiansPerSecond * contactRadius);
             return shape.vel + rotVel;
         }
 
@@ -1072,14 +1072,14 @@ public class PhysicsSystem : MonoBehaviour
                     state.vel = rollingVel + state.groundVel;
 
                     // Rotate the player based on the rolling velocity
-                    float rollAngularToLinear = (360f / ((radius * 1.08f) * Mathf.PI * 2f));
+                    float rollLinearToAngular = (360f / ((radius * 1.08f) * Mathf.PI * 2f));
                     if (rollingVel.x > 0f)
                     {
-                        state.rotSpeed = localVel * rollAngularToLinear;
+                        state.rotSpeed = localVel * rollLinearToAngular;
                     }
                     else
                     {
-                        state.rotSpeed = -localVel * rollAngularToLinear;
+                        state.rotSpeed = -localVel * rollLinearToAngular;
                     }
                 }
                 else

@@ -246,7 +246,7 @@ public class PlayerControl : bcCharacter
 		UIButtons clickedButton = UIButtons.NONE;
 		// This copies the input from before polling. While a tutorial is running and not paused,
 		// it is written back, discarding whatever was polled this frame.
-		InputType lastInput = this.lastInput;
+		InputType inputBeforePoll = this.lastInput;
 
 		if(Application.platform == RuntimePlatform.IPhonePlayer ||
 		   Application.platform == RuntimePlatform.Android )
@@ -262,7 +262,7 @@ public class PlayerControl : bcCharacter
 		bool isShowingTutorial = game.levelMgr.IsTutorialActive();
 		if(isShowingTutorial && !game.isTutorialPaused)
 		{
-			this.lastInput = lastInput;
+			this.lastInput = inputBeforePoll;
 		}
 
 		if(isShowingTutorial && game.isTutorialPaused)

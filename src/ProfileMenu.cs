@@ -62,15 +62,15 @@ public class ProfileMenu : MonoBehaviour
         int medalTotal = highscores.GetMedalTotal();
         int pickupTotal = highscores.GetPickupTotal();
         // Fixed totals used as denominators; they are not read from TrackInfo or HighScores.
-        int trackCount = 84;
+        int medalCount = 84;
         int pickupCount = 21;
 
         // Integer division happens before the float conversion, so the percent is truncated: 50
         // medals gives 5000 / 84 = 59, not 59.52.
-        float medalPercent = (medalTotal * 100) / trackCount;
+        float medalPercent = (medalTotal * 100) / medalCount;
         float pickupPercent = (pickupTotal * 100) / pickupCount;
 
-        menuObjects.medalInfo.text = medalTotal + "<color=#AAA> / " + trackCount + " </color>";
+        menuObjects.medalInfo.text = medalTotal + "<color=#AAA> / " + medalCount + " </color>";
         menuObjects.medalPercent.text = medalPercent + "%";
         menuObjects.pickupInfo.text = pickupTotal + "<color=#AAA>  /" + pickupCount + " </color>";
         menuObjects.pickupPercent.text = pickupPercent + "%";

@@ -55,8 +55,8 @@ public class QuadExtras : bcGameObject {
 		if (scrollActive) {
 			currentScrollTime += Time.fixedDeltaTime;
 			// Clamp stops the scroll at scrollAmount once scrollTime has passed.
-			float screenX = scrollAmount * Mathf.Clamp(currentScrollTime / scrollTime, -1f, 1f);
-			renderer.material.SetVector("_TexScrollStart", new Vector4(-screenX, 0f));
+			float scrollX = scrollAmount * Mathf.Clamp(currentScrollTime / scrollTime, -1f, 1f);
+			renderer.material.SetVector("_TexScrollStart", new Vector4(-scrollX, 0f));
 		}
 	}
 	

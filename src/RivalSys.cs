@@ -295,7 +295,7 @@ public class RivalSys : MonoBehaviour {
 
 	private void ParseOnlineGhost(string[] props, int playerId, string worldName, bool success) {
 		if (success) {
-			int propInt = 0;
+			int timeMs = 0;
 			int track = 0;
 			string name = string.Empty;
 			string ghostData = string.Empty;
@@ -303,27 +303,26 @@ public class RivalSys : MonoBehaviour {
 			for (int i = 0; i < props.Length; i++) {
 				OnlineDB.GetPropInt(props[i], "TRACK", ref track);
 				OnlineDB.GetPropString(props[i], "NAME", ref name);
-				OnlineDB.GetPropInt(props[i], "TIME", ref propInt);
+				OnlineDB.GetPropInt(props[i], "TIME", ref timeMs);
 				OnlineDB.GetPropString(props[i], "GHOST", ref ghostData);
 
 				// if we have all the parts
-				if (ghostData != string.Empty && propInt != 0) {
-					OnLoadedOnlineGhost(name, ghostData, propInt, playerId, Ghost.GetTrackName(world, track));
+				if (ghostData != string.Empty && timeMs != 0) {
+					OnLoadedOnlineGhost(name, ghostData, timeMs, playerId, Ghost.GetTrackName(world, track));
 					ghostData = string.Empty;
 					name = string.Empty;
-					propInt  = 0;
+					timeMs  = 0;
 				}
 			}
 
-			for (int track2 = 1; track2 <= TrackInfo.GetNumTracksInWorld(world); track2++) {
-				highscores.SetScoreboardLoadedFriend(world, track2);
+			for (int t = 1; t <= TrackInfo.GetNumTracksInWorld(world); t++) {
+				highscores.SetScoreboardLoadedFriend(world, t);
 			}
 
 			int idx = FindSlotForRivalId(playerId);
 			if (idx >= 0 && idx < MAX_ONLINE_GHOSTS) {
 
 				lastUpdateTime[idx*MAX_WORLDS + world] = GetCurrentMins();
-
 				lastUpdateId[idx*MAX_WORLDS + world] = playerId;
 				SaveRivals();
 			}

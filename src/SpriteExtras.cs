@@ -113,7 +113,6 @@ public class SpriteExtras : bcGameObject {
 			}
 			
 			transform.localPosition = new Vector3(initialPos.x + totalScroll.x, initialPos.y + totalScroll.y, transform.localPosition.z);
-
 		}
 	}
 }

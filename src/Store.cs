@@ -218,7 +218,7 @@ public class Store : MonoBehaviour {
 			Debug.Log("GetProducts " + productIdIos.Length);
 		}
 		gettingProductList = true;
-		IAP.requestProductData(productIdIos, productIdAndroid, OnRecievedProducts);
+		IAP.requestProductData(productIdIos, productIdAndroid, OnReceivedProducts);
 	}
 
 	private string GetPriceString(string price, string currencyCode) {
@@ -234,7 +234,7 @@ public class Store : MonoBehaviour {
 		}
 	}
 
-	void OnRecievedProducts(List<IAPProduct> products) {
+	void OnReceivedProducts(List<IAPProduct> products) {
 		gettingProductList = false;
 
 		if (products == null) {

@@ -70,22 +70,22 @@ public class StoreMenu : MonoBehaviour
         {
             if (itemUIObj[i] == null)
             {
-                GameObject friendBtn = Instantiate(Resources.Load("UI/MainMenu/StoreItem")) as GameObject;
-                friendBtn.transform.SetParent(itemScrollContent.transform, true);
-                friendBtn.name = "StoreItem_" + i;
+                GameObject itemBtn = Instantiate(Resources.Load("UI/MainMenu/StoreItem")) as GameObject;
+                itemBtn.transform.SetParent(itemScrollContent.transform, true);
+                itemBtn.name = "StoreItem_" + i;
 
-                RectTransform friendObj = friendBtn.GetComponent<RectTransform>();
+                RectTransform itemRect = itemBtn.GetComponent<RectTransform>();
 
                 // Rows stack downward from y 950 in steps of 105: 950, 845, 740.
                 Vector3 newPos = new Vector3(0, 950 - (storeItemSpacing * i), 0);
-                friendObj.anchoredPosition = newPos;
-                friendObj.localScale = Vector3.one;
+                itemRect.anchoredPosition = newPos;
+                itemRect.localScale = Vector3.one;
 
                 int selectIdx = i;
-                friendBtn.GetComponent<Button>().onClick.RemoveAllListeners();
-                friendBtn.GetComponent<Button>().onClick.AddListener(() => { this.OnStoreItemClick(selectIdx); });
+                itemBtn.GetComponent<Button>().onClick.RemoveAllListeners();
+                itemBtn.GetComponent<Button>().onClick.AddListener(() => { this.OnStoreItemClick(selectIdx); });
 
-                itemUIObj[i] = friendBtn;
+                itemUIObj[i] = itemBtn;
             }
 
             SetStoreItemData(itemUIObj[i], store.storeItems[i]);

@@ -372,7 +372,6 @@ public class TrackSelectMenu : MonoBehaviour {
     public void ScrollToTrack(int targetTrack) {
 
         startPosX = menuObjects.trackScroll.horizontalNormalizedPosition * trackScrollWidth;
-
         targetPosX = horizontalTrackStep * (targetTrack - 1);
 
         // When the view already sits on the target, no animation starts, and track clicks stay

@@ -204,10 +204,9 @@ public class Trigger : bcGameObject
 
 	public bool CheckCrossLine(Vector2 playerPos)
 	{
-		// Despite its name this holds x; the line is crossed once the center is at or right of the
-		// trigger's x.
-		float userY = playerPos.x;
-		float dist = userY - initialPos.x;
+		// The line is crossed once the center is at or right of the trigger's x.
+		float userX = playerPos.x;
+		float dist = userX - initialPos.x;
 
 		// Don't need to take into account rotation since always
 		// will be pointing in the same direction.
@@ -243,7 +242,6 @@ public class Trigger : bcGameObject
 		{
 			// killTriggerMsg must hold at least one message or indexing fails.
 			c.obj.OnDeathTrigger(killTriggerMsg[Random.Range(0, killTriggerMsg.Length)], playDeathAnim);
-
 		}
 
 		if (deactivatePlayer)

@@ -166,12 +166,12 @@ public class Tutorial : MonoBehaviour {
 	void FixedUpdate () {
 		if (IsActive() && game.IsRaceStage(RaceStage.IN_PROGRESS))
 		{
-			float playerPos = playerC.GetCenterPos().x;
+			float playerX = playerC.GetCenterPos().x;
 			for (int i = 0; i < tutorialPoints.Length;i++)
 			{
 				if (!tutorialPoints[i].WasTriggered())
 				{
-					float diff = playerPos - tutorialPoints[i].transform.position.x;
+					float diff = playerX - tutorialPoints[i].transform.position.x;
 					// A point fires once the player's centre x reaches or passes the marker's x;
 					// if several are passed in one step, the last in array order wins.
 					if (diff >= 0)

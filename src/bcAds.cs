@@ -28,14 +28,14 @@ public class bcAds : MonoBehaviour
     public delegate void OnAdShown();
     private OnAdClosed adClosedFunc;
 
-    enum IntersitialState
+    enum InterstitialState
     {
         NONE = 0,
         REQUESTED = 1,
         SHOWN = 2,
     };
 
-    private IntersitialState intState = IntersitialState.NONE;
+    private InterstitialState intState = InterstitialState.NONE;
 
     #region AD_INIT
 
@@ -117,7 +117,7 @@ public class bcAds : MonoBehaviour
                 .AddTestDevice(testDeviceId)
                 .Build();
             this.interstitial.LoadAd(request);
-            intState = IntersitialState.REQUESTED;
+            intState = InterstitialState.REQUESTED;
         }
 	}
 
@@ -128,15 +128,15 @@ public class bcAds : MonoBehaviour
             if (Time.time >= nextInterstitialTime)
             {
                 // REQUESTED guards against showing the same ad twice; the state returns to NONE
-                // only through DestroyIntersitialAd.
-                if (this.interstitial != null && this.interstitial.IsLoaded() && intState == IntersitialState.REQUESTED)
+                // only through DestroyInterstitialAd.
+                if (this.interstitial != null && this.interstitial.IsLoaded() && intState == InterstitialState.REQUESTED)
                 {
                     // The state is set before Show() so IsInterstitialActive() is already true
                     // while showFunc runs.
-                    intState = IntersitialState.SHOWN;
+                    intState = InterstitialState.SHOWN;
 
                     this.interstitial.Show();
-                    // Stored after Show(); DestroyIntersitialAd invokes it, and OnGameDestroyed
+                    // Stored after Show(); DestroyInterstitialAd invokes it, and OnGameDestroyed
                     // clears it.
                     adClosedFunc = closedFunc;
                     if (showFunc != null)
@@ -153,7 +153,7 @@ public class bcAds : MonoBehaviour
                     // running adClosedFunc right away instead of waiting for AdClosed.
                     if (Application.platform != RuntimePlatform.IPhonePlayer && Application.platform != RuntimePlatform.Android && Application.platform != RuntimePlatform.WP8Player )
                     {
-                        DestroyIntersitialAd(true);
+                        DestroyInterstitialAd(true);
                     }
                 }
                 else if(this.interstitial == null)
@@ -173,15 +173,15 @@ public class bcAds : MonoBehaviour
     {
         // No reload here, so a failed load is retried only on the next ShowInterstitial call after
         // the cooldown.
-        DestroyIntersitialAd(false);
+        DestroyInterstitialAd(false);
     }
 
     void HandleInterstitialAdClosed(object sender, System.EventArgs e)
     {
-        DestroyIntersitialAd(true);
+        DestroyInterstitialAd(true);
     }
 
-    void DestroyIntersitialAd(bool loadNext)
+    void DestroyInterstitialAd(bool loadNext)
     {
         if (this.interstitial != null)
         {
@@ -189,7 +189,7 @@ public class bcAds : MonoBehaviour
             this.interstitial = null;
         }
 
-        intState = IntersitialState.NONE;
+        intState = InterstitialState.NONE;
 
         // adClosedFunc is cleared before the call, so it runs once for the ad that was shown.
         if (this.adClosedFunc != null)
@@ -207,7 +207,7 @@ public class bcAds : MonoBehaviour
 
 	public bool IsInterstitialActive()
 	{
-		return intState == IntersitialState.SHOWN;
+		return intState == InterstitialState.SHOWN;
 	}
 
 	public void ResetInterstitialTime()

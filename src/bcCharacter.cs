@@ -241,7 +241,6 @@ public class bcCharacter : MonoBehaviour {
 	public Quaternion GetRotation()
 	{
 		return Quaternion.Euler(0,0,-playerState.rotDegs);
-
 	}
 	public Vector2 GetVel()
 	{
@@ -615,10 +614,10 @@ public class bcCharacter : MonoBehaviour {
             squashPercent = Mathf.Clamp(speed / kFullSquashSpeed, 0.1f, .99f);
             squashEaseIn = 1;
 
-            Vector2 normal = impactVel.normalized;
+            Vector2 impactDir = impactVel.normalized;
             // Angle between the impact direction and straight down, signed by the x direction, in
             // radians; a vertical fall gives 0.
-            float impactAngle = normal.x < 0 ? -Mathf.Acos(-normal.y) : Mathf.Acos(-normal.y);
+            float impactAngle = impactDir.x < 0 ? -Mathf.Acos(-impactDir.y) : Mathf.Acos(-impactDir.y);
             impactRotation = Quaternion.Euler(0, 0, impactAngle / Mathf.PI * 180f);
 
 
@@ -626,10 +625,10 @@ public class bcCharacter : MonoBehaviour {
             {
                 // Landing volume is impact speed over 10, clamped to 0..1; impacts under 1 unit
                 // per second give 0.1 or less and play no sound.
-                float snd = Mathf.Clamp01(Mathf.Abs(speed) / 10f);
-                if (snd > .1f)
+                float volume = Mathf.Clamp01(Mathf.Abs(speed) / 10f);
+                if (volume > .1f)
                 {
-                    game.PlaySoundAtPos(props.sounds.landSnd, playerState.pos, snd);
+                    game.PlaySoundAtPos(props.sounds.landSnd, playerState.pos, volume);
                 }
             }
         }

@@ -288,10 +288,10 @@ public class bcFaceBook : MonoBehaviour
     public static Dictionary<string, string> DeserializeJSONProfile(string response)
     {
         var dict = Facebook.MiniJSON.Json.Deserialize(response) as Dictionary<string, object>;
-		object profile;
+		object firstName;
 		Dictionary<string, string> result = new Dictionary<string, string>();
-		if (dict.TryGetValue ("first_name", out profile)) {
-			result ["first_name"] = (string)(profile);
+		if (dict.TryGetValue ("first_name", out firstName)) {
+			result ["first_name"] = (string)(firstName);
 		}
 
         return result;
@@ -300,10 +300,10 @@ public class bcFaceBook : MonoBehaviour
 	public static List<object> DeserializeScores(string response)
 	{
 		var dict = Facebook.MiniJSON.Json.Deserialize(response) as Dictionary<string, object>;
-		object scoresh;
+		object scores;
 		List<object> result = new List<object>();
-		if (dict.TryGetValue ("data", out scoresh)) {
-			result = (List<object>)scoresh;
+		if (dict.TryGetValue ("data", out scores)) {
+			result = (List<object>)scores;
 		}
 
 		return result;	
@@ -364,7 +364,6 @@ public class bcFaceBook : MonoBehaviour
             null,
             PostToWallCallback
         );
-
     }
 
     static void PostToWallCallback(FBResult result)
@@ -399,8 +398,8 @@ public class bcFaceBook : MonoBehaviour
 		}
 		
 		friendMedalScores = new List<object>();
-		var scoresh = DeserializeScores(result.Text);
-		foreach (var entryMe in scoresh)
+		var scores = DeserializeScores(result.Text);
+		foreach (var entryMe in scores)
 		{
 			var scoreObj = (Dictionary<string, object>)entryMe;
 			var userObj = (Dictionary<string, object>)scoreObj["user"];

@@ -434,8 +434,8 @@ public class bcGame : MonoBehaviour {
 		gameCamera.OnLevelReset();
 		menu.SetGameCamera(gameCamera.camera);
 		bcGameObject[] gameObjects = (bcGameObject[])FindObjectsOfType(typeof(bcGameObject));
-		foreach(bcGameObject gameObject in gameObjects) {
-			gameObject.OnLevelReset();
+		foreach(bcGameObject obj in gameObjects) {
+			obj.OnLevelReset();
 		}
 		
 		player.DoInitialization();
@@ -490,18 +490,18 @@ public class bcGame : MonoBehaviour {
 			// Need to show this ghost if
 			// Ghost mode is solid
 			// OR this is the replay ghost
-			bool isShownTemp = options.ghostMode == GameOptions.GhostVisibility.SOLID || IsReplayGhost(i);
+			bool isShown = options.ghostMode == GameOptions.GhostVisibility.SOLID || IsReplayGhost(i);
 
 			// Need to transparent this ghost if
 			// This is not the replay ghost
 			ghosts[i].SetGhostTransparent(
 			    IsReplayGhost(i),			// Replay ghoask opaque
-			    !isShownTemp 				// Otherwise, ghost is transparent
+			    !isShown 					// Otherwise, ghost is transparent
 			);
 			
 			// Dropshadow for replay ghost
 			// Other ghosts, need to not be hidden
-			if(isShownTemp && levelMgr.showDropShadow && ghosts[i].ShouldShowGhost()) {
+			if(isShown && levelMgr.showDropShadow && ghosts[i].ShouldShowGhost()) {
 				ghosts[i].CreateDropShadow(levelMgr.dropShadowColor);
 			} else {
 				DropShadow dropShadow = ghosts[i].GetComponent<DropShadow>();
