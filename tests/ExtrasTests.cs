@@ -1,8 +1,8 @@
 // Ads, Game Center, music and sound, the developer keys and the level props on the placeholder
-// course (player/TrackScene.cs): one test a job (17, Game Center, 18, 19, 20) with the input it
-// takes, then the rules they rest on: interstitial spacing, fade targets, the sound distance cut
-// and the pool of eight sources. Screen positions are those of the in-race controls: pause
-// (1088, 580), left control (118, 120), right control (1018, 120).
+// course (player/TrackScene.cs): one test each with the input it takes, then the rules they rest
+// on: interstitial spacing, fade targets, the sound distance cut and the pool of eight sources.
+// Screen positions are those of the in-race controls: pause (1088, 580), left control (118, 120),
+// right control (1018, 120).
 using System;
 using System.IO;
 using System.Linq;
@@ -77,7 +77,7 @@ public class ExtrasTests
 		Assert.InRange(actual, expected - 0.002f, expected + 0.002f);
 	}
 
-	// ---- 17: ads ----
+	// ---- ads ----
 
 	[Fact]
 	public void BannerFollowsTheScreensAndTheInterstitialWaitsItsTimeAndDucksTheMusic()
@@ -199,7 +199,7 @@ public class ExtrasTests
 		Assert.Contains("Game Center achievement firstStar 100%", log);
 	}
 
-	// ---- 18: music and sound ----
+	// ---- music and sound ----
 
 	[Fact]
 	public void MusicFadesInDucksAtTheEndOfARaceAndFollowsTheVolumeOptions()
@@ -289,7 +289,7 @@ public class ExtrasTests
 		Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7, 8 }, offsets);
 	}
 
-	// ---- 19: developer keys ----
+	// ---- developer keys ----
 
 	[Fact]
 	public void DeveloperKeysShowDebugInfoTakeScreenshotsReplayAndClearTheTrack()
@@ -319,7 +319,7 @@ public class ExtrasTests
 		Assert.False(Play.Find<GameOptions>().seenTutorial);
 	}
 
-	// ---- 20: level props ----
+	// ---- level props ----
 
 	[Fact]
 	public void LevelPropsSwayWanderFollowSquashPlayAndScrollAlongTheRun()

@@ -1,4 +1,4 @@
-// The start-up and the main menu's jobs, driven through the host's scenes with the clicks a user
+// The start-up and the main menu's screens, driven through the host's scenes with the clicks a user
 // makes, then the rules they rest on: hat ownership and its checked save, world unlock thresholds,
 // character ownership, the store's purchase string and the options cycles.
 using UnityEngine;

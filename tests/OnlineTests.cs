@@ -1,7 +1,7 @@
-// The online jobs (3, 14, 15 and adding a rival by code), driven through the host's scenes with the
-// clicks a user makes, then the parsing rules they rest on. The score-server stand-in that Host.Start
-// starts keeps its data for the whole test process, so each device has an id of its own and each
-// race its own track.
+// Name entry, global scores, rival ghosts and adding a rival by code, driven through the host's
+// scenes with the clicks a user makes, then the parsing rules they rest on. The score-server
+// stand-in that Host.Start starts keeps its data for the whole test process, so each device has an
+// id of its own and each race its own track.
 using System;
 using ScoreServerStandIn;
 using UnityEngine;

@@ -1,7 +1,7 @@
-// Races on the placeholder course (player/TrackScene.cs): one test a job (10, 11, 12, 13, 15, 16)
-// with the input it takes, then the rules they rest on. Screen positions are those of the in-race
-// buttons: pause (1088, 580), left control (118, 120), right control (1018, 120), and on the end
-// screen Local (148, 150), Friend (288, 150), Global (428, 150).
+// Races on the placeholder course (player/TrackScene.cs): the race, pause, finish, death, ghosts
+// and the tutorial, each with the input it takes, then the rules they rest on. Screen positions are
+// those of the in-race buttons: pause (1088, 580), left control (118, 120), right control (1018,
+// 120), and on the end screen Local (148, 150), Friend (288, 150), Global (428, 150).
 using System;
 using System.IO;
 using System.Linq;
@@ -238,7 +238,7 @@ public class RaceTests
 		Assert.Contains("no active button", Play.Do("click EndNextBtn"));
 	}
 
-	// ---- the rules the jobs rest on ----
+	// ---- the rules they rest on ----
 
 	[Fact]
 	public void FinishTimeCountsOnlyThePartOfTheStepBeforeTheLine()
